@@ -12,6 +12,7 @@ namespace Melvevan.WS.Algorithm
         /// 轮廓点数量
         /// </summary>
         public int ConterPointNums { get; set; }
+        public short[] ConterPointsImageData { get; set; }
         /// <summary>
         /// 长轴长度
         /// </summary>

@@ -435,7 +435,9 @@ namespace Melvevan.WS.Algorithm
                 float* lines2;
                 float[] line;
                 int lineNum;
-                if (ProtoIndex == 3)
+                if (ProtoIndex == 0 || ProtoIndex == 1)
+                    lines2 = _BSCTAProcessWapper.GetSelectLine(i, &lineNum);
+                else if (ProtoIndex == 3)
                 {
                 
                     lines2 = _vesselLimbsAnalysisWapper.GetSelectLine(i, &lineNum);

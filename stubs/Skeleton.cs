@@ -1,43 +1,6 @@
 // TEMPORARY compile skeleton of the native wrapper stand-ins; each part is replaced by its own file.
 using System;
 #pragma warning disable CS0649
-public unsafe class VesselHeadAnalysisWapper
-{
-    public bool SetImageData(short* p, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public bool ComputeBoneMarkAuto() => throw new NotImplementedException();
-    public bool ComputeVesselMarkAuto() => throw new NotImplementedException();
-    public bool ComputeCenterLine() => throw new NotImplementedException();
-    public int GetUnnamedLineNums() => throw new NotImplementedException();
-    public byte* GetBoneMark() => throw new NotImplementedException();
-    public byte* GetVesselMark() => throw new NotImplementedException();
-    public bool ComputeVesselMarkSelectPos(int pos) => throw new NotImplementedException();
-    public int* GetPairLineVesselMark(int b, int e, int* n) => throw new NotImplementedException();
-    public float* GetPairLine(int b, int e, int* n) => throw new NotImplementedException();
-    public float* GetAortaLine(int* n) => throw new NotImplementedException();
-    public float* GetLeftLine(int* n) => throw new NotImplementedException();
-    public float* GetRightLine(int* n) => throw new NotImplementedException();
-    public float* GetSelectLine(int i, int* n) => throw new NotImplementedException();
-    public void Release() => throw new NotImplementedException();
-    public void Dispose() => throw new NotImplementedException();
-}
-public unsafe class VesselLimbsAnalysisWapper : VesselHeadAnalysisWapper { }
-public unsafe class VesselAbdomenAnalysisWapper : VesselHeadAnalysisWapper { }
-public unsafe class BSCTAProcessWapper : VesselHeadAnalysisWapper
-{
-    public bool SetImageDataCTA(short* p, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public bool SetImageDataCT(short* p, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public byte* GetBoneMask() => throw new NotImplementedException();
-    public byte* GetVesselMask() => throw new NotImplementedException();
-    public void ComputeCenterLineBoneRemove(short* p, byte* bone, byte* vessel, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public float* GetLeftCarotid(int* n) => throw new NotImplementedException();
-    public float* GetLeftVertebral(int* n) => throw new NotImplementedException();
-    public float* GetRightCarotid(int* n) => throw new NotImplementedException();
-    public float* GetRightVertebral(int* n) => throw new NotImplementedException();
-}
-public static unsafe class PickCenterPointWapper
-{
-    public static void PickPoint(short* p, int w, int h, int d, float* p1, float* p2, int* block) => throw new NotImplementedException();
-}
 public unsafe class SelectVesselAnalysisWapper
 {
     public int m_ColumnsStraighten, m_RowsStraighten, m_ColumnsSection, m_RowsSection, m_LayersSection;
@@ -60,20 +23,6 @@ public unsafe class SelectVesselAnalysisWapper
     public void GetVesselCalcificationAnalysisEach(int i) => throw new NotImplementedException();
     public void Release() => throw new NotImplementedException();
     public void Dispose() => throw new NotImplementedException();
-}
-public unsafe class RegistProcessWapper
-{
-    public void SetRegistMode(int m) => throw new NotImplementedException();
-    public void SetRoughRegFlag(bool f) => throw new NotImplementedException();
-    public void SetElasticZoomCoefficient(float a, float b) => throw new NotImplementedException();
-    public void SetImageDataCTA(short* p, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public void SetImageDataCT(short* p, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public void SetImageDataCT(short* p, int w, int h, int d, float sx, float sy, float sz, short* p3, int w3, int h3, int d3, float sx3, float sy3, float sz3) => throw new NotImplementedException();
-    public void ComputerRegist() => throw new NotImplementedException();
-    public short* GetImageDataFix() => throw new NotImplementedException();
-    public short* GetLiverImageDataCT1Fix() => throw new NotImplementedException();
-    public short* GetLiverImageDataCT3Fix() => throw new NotImplementedException();
-    public void Release() => throw new NotImplementedException();
 }
 public unsafe class VesselCardiacAnalysisWapper
 {
@@ -114,53 +63,6 @@ public unsafe class LV_MO_AnalysisWrapper
     public void Reset_ES_ED_Index(int es, int ed) => throw new NotImplementedException();
     public void update() => throw new NotImplementedException();
     public void Release() => throw new NotImplementedException();
-}
-public unsafe class SkeletonGrower
-{
-    public void SetData(short* p, int w, int h, int d) => throw new NotImplementedException();
-    public void InitialSeedPosition(int s) => throw new NotImplementedException();
-    public void ComputeRegionGrow() => throw new NotImplementedException();
-    public int* m_RegionGrowPoints, m_LiverNidusRegionPoints, m_LiverSupplyRegionPoints, m_LiverVesselRegionPoints;
-    public int m_RegionGrowPointsNumber, m_LiverNidusRegionPointsNum, m_LiverSupplyRegionPointsNum, m_LiverVesselRegionPointsNum;
-    public void CardiacModelOn() => throw new NotImplementedException();
-    public void Dispose() => throw new NotImplementedException();
-}
-public class VascularRegionGrowWrapper : SkeletonGrower { }
-public class OrganRegionGrowWrapper : SkeletonGrower { }
-public class BoneDeleteWrapper : SkeletonGrower { }
-public class VascularRegionGrowAlgoWrapper : SkeletonGrower { }
-public class OrganRegionGrowAlgoWrapper : SkeletonGrower { }
-public class LiverNidusRegionGrowWapper : SkeletonGrower { }
-public class LiverSupplyRegionGrowWapper : SkeletonGrower { }
-public class LiverVesselRegionGrowWapper : SkeletonGrower { }
-public unsafe class ClickBranchMaskSegWapper
-{
-    public bool SetTubularMask(byte* m, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public byte* GetCenterLine() => throw new NotImplementedException();
-    public void SetWholeMask(byte* m) => throw new NotImplementedException();
-    public void AddPoint(int p) => throw new NotImplementedException();
-    public byte* GetWholeMaskLabel() => throw new NotImplementedException();
-    public void Release() => throw new NotImplementedException();
-}
-public unsafe class LineLabelSegWapper
-{
-    public void SetImageData(short* p, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public void SetLinePos(int a, int b) => throw new NotImplementedException();
-    public bool SegMask() => throw new NotImplementedException();
-    public int* GetSegIndexArray(int* n) => throw new NotImplementedException();
-    public void Release() => throw new NotImplementedException();
-}
-public unsafe class PieChartSegWapper
-{
-    public void Set3DMask(byte* m, int w, int h, int d) => throw new NotImplementedException();
-    public bool ComputePieChart() => throw new NotImplementedException();
-    public byte* GetPieChartMask() => throw new NotImplementedException();
-    public void Release() => throw new NotImplementedException();
-}
-public unsafe class BroomCleanWapper
-{
-    public bool SetData(byte* m, int w, int h, int d, float sx, float sy, float sz) => throw new NotImplementedException();
-    public byte* GetAbodonMark(int size) => throw new NotImplementedException();
 }
 public unsafe class FatSegProcessWapper
 {

@@ -25,7 +25,7 @@ public unsafe class ClickBranchMaskSegWapper
     public byte* GetCenterLine()
     {
         var line = new byte[tubular.Length];
-        foreach (var s in PieChartSegWapper.Slices(tubular, w, h))
+        foreach (var s in StandIn.SliceCentroids(tubular, w, h))
             line[s.Voxels.OrderBy(i => (i % w - s.Cx) * (i % w - s.Cx) + (i / w % h - s.Cy) * (i / w % h - s.Cy)).First()] = 1;
         return results.Put("centerline", line);
     }

@@ -21,7 +21,7 @@ public unsafe class PieChartSegWapper
     public bool ComputePieChart()
     {
         pie = new byte[mask.Length];
-        foreach (var s in Slices(mask, w, h))
+        foreach (var s in StandIn.SliceCentroids(mask, w, h))
             foreach (int i in s.Voxels)
                 pie[i] = (byte)(1 + (int)((Math.Atan2(i / w % h - s.Cy, i % w - s.Cx) * 180 / Math.PI + 360) % 360 / 45));
         return StandIn.Voxels(mask).Any();
@@ -30,16 +30,4 @@ public unsafe class PieChartSegWapper
     public byte* GetPieChartMask() { return results.Put("pie", pie); }
 
     public void Release() { results.Free(); pie = null; }
-
-    /// <summary>The centroid line of a mask, slice by slice, with the slice's mask voxels.</summary>
-    internal static IEnumerable<(List<int> Voxels, float Cx, float Cy)> Slices(byte[] mask, int w, int h)
-    {
-        var c = StandIn.CentroidLine(StandIn.Voxels(mask), w, h);
-        for (int k = 0; k < c.Count; k += 3)
-        {
-            var voxels = new List<int>();
-            for (int i = (int)c[k + 2] * w * h, e = i + w * h; i < e; i++) if (mask[i] != 0) voxels.Add(i);
-            yield return (voxels, c[k], c[k + 1]);
-        }
-    }
 }

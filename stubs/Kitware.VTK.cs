@@ -1,6 +1,6 @@
 // Stand-in for Kitware.VTK (ActiViz .NET), which is not served here: a small working replacement
-// holding only the members that src/ calls. Image scalars live in zeroed unmanaged memory, and the
-// pipeline is the plain pull of one output port into one filter.
+// holding only the members that src/ calls. Image scalars live in zeroed unmanaged memory, freed when
+// the image is collected, and the pipeline is the plain pull of one output port into one filter.
 using System;
 using System.Runtime.InteropServices;
 
@@ -29,8 +29,20 @@ namespace Kitware.VTK
         double[] origin = { 0, 0, 0 };
         int scalarType = VTK_SHORT;
         IntPtr scalars;
+        long bytes;
 
         public static vtkImageData New() { return new vtkImageData(); }
+
+        /// <summary>Frees the scalars when the image is collected.</summary>
+        ~vtkImageData() { Free(); }
+
+        void Free()
+        {
+            if (bytes == 0) return;
+            Marshal.FreeHGlobal(scalars);
+            GC.RemoveMemoryPressure(bytes);
+            bytes = 0;
+        }
 
         public void SetDimensions(int x, int y, int z) { dims = new[] { x, y, z }; }
         public int[] GetDimensions() { return (int[])dims.Clone(); }
@@ -47,9 +59,11 @@ namespace Kitware.VTK
             if (info.ScalarType != VTK_UNSIGNED_CHAR && info.ScalarType != VTK_SHORT)
                 throw new NotSupportedException("scalar type " + info.ScalarType);
             scalarType = info.ScalarType;
-            int bytes = dims[0] * dims[1] * dims[2] * info.Components * (scalarType == VTK_SHORT ? 2 : 1);
-            scalars = Marshal.AllocHGlobal(Math.Max(bytes, 1));
-            Marshal.Copy(new byte[bytes], 0, scalars, bytes);
+            int count = dims[0] * dims[1] * dims[2] * info.Components * (scalarType == VTK_SHORT ? 2 : 1);
+            Free();
+            scalars = Marshal.AllocHGlobal(Math.Max(count, 1));
+            Marshal.Copy(new byte[count], 0, scalars, count);
+            GC.AddMemoryPressure(bytes = Math.Max(count, 1));
         }
 
         public IntPtr GetScalarPointer() { return scalars; }

@@ -32,6 +32,7 @@ public unsafe class SelectVesselAnalysisWapper
         Forget();
         vol = new Volume(p, w, h, d, sx, sy, sz);
         this.line = StandIn.Copy(line, n * 3);
+        GetImageSection(); GetVesselCalcificationAnalysis(); // the section sizes and stacks of this vessel
         return n >= 2;
     }
 
@@ -70,7 +71,6 @@ public unsafe class SelectVesselAnalysisWapper
     /// <summary>Lumen per layer = contrast flood fill from the patch centre; its areas and narrowest layer.</summary>
     public bool GetVesselNarrowAnalysis()
     {
-        if (sections == null) GetImageSection();
         int s = m_ColumnsSection, n = m_LayersSection;
         lumen = new byte[sections.Length];
         areas = new float[n];
@@ -131,14 +131,12 @@ public unsafe class SelectVesselAnalysisWapper
 
     public void GetVesselCalcificationAnalysis()
     {
-        if (sections == null) GetImageSection();
         calcification = StandIn.Mask(sections, StandIn.IsDense);
         m_CalcificationMarkSection3D = results.Put("calcification", calcification);
     }
 
     public void GetVesselCalcificationAnalysisEach(int index)
     {
-        if (calcification == null) GetVesselCalcificationAnalysis();
         m_CalcificationMarkSection2D = m_CalcificationMarkSection3D + index * m_ColumnsSection * m_RowsSection;
         m_CalcificationContourPoints2D = Contour("calcificationContour", calcification, index, new List<float>());
     }

@@ -77,6 +77,7 @@ namespace Kitware.VTK
                     if (length == 0xFFFFFFFF) { pos = SkipUndefined(b, pos, explicitVr); continue; }
                     int start = pos;
                     pos += (int)length;
+                    if (length == 0) continue; // an empty value counts as absent
                     string Text() => Encoding.ASCII.GetString(b, start, (int)length).Trim(' ', '\0');
                     double[] Numbers() => Text().Split('\\').Select(t => double.Parse(t, CultureInfo.InvariantCulture)).ToArray();
                     ushort U16() => BitConverter.ToUInt16(b, start);
@@ -108,7 +109,7 @@ namespace Kitware.VTK
                 tag = ((uint)BitConverter.ToUInt16(b, pos) << 16) | BitConverter.ToUInt16(b, pos + 2);
                 string vr = Encoding.ASCII.GetString(b, pos + 4, 2);
                 bool ex = (explicitVr || tag >> 16 == 2) && tag >> 16 != 0xFFFE;
-                if (ex && (vr == "OB" || vr == "OW" || vr == "OF" || vr == "SQ" || vr == "UT" || vr == "UN"))
+                if (ex && new[] { "OB", "OD", "OF", "OL", "OV", "OW", "SQ", "SV", "UC", "UN", "UR", "UT", "UV" }.Contains(vr))
                 {
                     pos += 12;
                     return BitConverter.ToUInt32(b, pos - 4);

@@ -17,24 +17,33 @@ public class SelectedVesselAnalysisTests
 {
     const int W = 20, D = 8, S = 5; // sections are W/4 = 5 square, x 6..10, y 6..10
 
-    static dynamic Algo(bool coronary, int points = D)
+    static dynamic Algo(bool coronary, int points = D) => Algo(coronary, out _, points);
+
+    /// <summary>select(n) selects a line of n points along the tube.</summary>
+    static dynamic Algo(bool coronary, out Func<int, bool> select, int points = D)
     {
         var v = Volumes.Filled(W, W, D, (short)50).Box(W, W, 7, 10, 7, 11, 0, 2, (short)300)
             .Box(W, W, 7, 10, 7, 11, 5, 8, (short)300).Box(W, W, 7, 10, 7, 9, 2, 3, (short)300)
             .Box(W, W, 8, 9, 8, 9, 3, 4, (short)300).Box(W, W, 8, 10, 8, 10, 4, 5, (short)300)
             .Box(W, W, 6, 7, 8, 10, 6, 7, (short)900);
         var image = Volumes.Image(v, W, W, D, 0.5, 0.5, 2);
-        var line = Enumerable.Range(0, points).SelectMany(z => new float[] { 8, 8, z }).ToArray();
+        float[] Line(int n) => Enumerable.Range(0, n).SelectMany(z => new float[] { 8, 8, z }).ToArray();
+        dynamic algo;
         if (coronary)
         {
             var c = new CoronaryAnalysisAlgo();
             c.SetVesselModel();
-            Assert.Equal(points >= 2, c.SetSelectVesselData(image, line));
-            return c;
+            select = n => c.SetSelectVesselData(image, Line(n));
+            algo = c;
         }
-        var a = new VesselAnalysisAlgo(image, 2);
-        Assert.Equal(points >= 2, a.SetSelectVesselData(line));
-        return a;
+        else
+        {
+            var a = new VesselAnalysisAlgo(image, 2);
+            select = n => a.SetSelectVesselData(Line(n));
+            algo = a;
+        }
+        Assert.Equal(points >= 2, select(points));
+        return algo;
     }
 
     [Theory]
@@ -80,7 +89,11 @@ public class SelectedVesselAnalysisTests
     [Theory, InlineData(true), InlineData(false)]
     public void MeasuresTheContourAndAxesOfASection(bool coronary)
     {
-        var a = Algo(coronary);
+        var a = Algo(coronary, out Func<int, bool> select);
+        float[] longs = a.GetAllLongAxis(), shorts = a.GetAllShortAxis(); // first, right after the selection
+        Assert.Equal(Math.Sqrt(5) / 2, longs[2], 4); // layer 2: lumen x 1..3, y 1..2
+        Assert.Equal(2 / Math.Sqrt(5), shorts[2], 4);
+        Assert.Equal((0f, 0f), (longs[3], shorts[3])); // a single pixel
         SelectedSectionModel s = a.GetSelectedSectionInfo(0); // lumen x 1..3, y 1..4 of the section
         Assert.Equal(10, s.ConterPointNums);
         Assert.Equal(new float[] { 1, 1, 2, 1, 3, 1, 1, 2, 3, 2 }, s.ContourPoints.Take(10));
@@ -88,10 +101,9 @@ public class SelectedVesselAnalysisTests
         Assert.Equal(Math.Sqrt(13) / 2, s.LongAxisLength, 4);
         Assert.Equal((new Point(3, 1), new Point(1, 4)), (s.ShortAxisPoint1, s.ShortAxisPoint2));
         Assert.Equal(6 / Math.Sqrt(13), s.ShortAxisLength, 4);
-        float[] longs = a.GetAllLongAxis(), shorts = a.GetAllShortAxis();
-        Assert.Equal(Math.Sqrt(5) / 2, longs[2], 4); // layer 2: lumen x 1..3, y 1..2
-        Assert.Equal(2 / Math.Sqrt(5), shorts[2], 4);
-        Assert.Equal((0f, 0f), (longs[3], shorts[3])); // a single pixel
+        select(4); // a shorter line: the axes of its own four sections
+        Assert.Equal(longs.Take(4), (float[])a.GetAllLongAxis());
+        Assert.Equal(shorts.Take(4), (float[])a.GetAllShortAxis());
     }
 
     [Theory, InlineData(true), InlineData(false)]

@@ -10,7 +10,6 @@ public unsafe class CSemiAutoSegmentTool
     readonly Results res = new Results();
     Volume vol;
     List<double[]> line = new List<double[]>();
-    float dis;
 
     public void SetImage(short* p, int* dims, float* spacing)
     {
@@ -29,10 +28,10 @@ public unsafe class CSemiAutoSegmentTool
         return res.Line("centerLine", xyz, n);
     }
 
+    /// <summary>The stand-in keeps the line's own points, whatever the point distance dis.</summary>
     public bool SetCenterLine(float* l, int n, float dis)
     {
         line = StandIn.ToPoints(StandIn.Copy(l, 3 * n));
-        this.dis = dis;
         return n >= 2;
     }
 

@@ -8,7 +8,6 @@ public unsafe class ClickBranchMaskSegWapper
 {
     byte[] tubular;
     int w, h, d;
-    float sx, sy, sz;
     byte* whole;
     byte[] labels;
     byte nextLabel;
@@ -18,7 +17,6 @@ public unsafe class ClickBranchMaskSegWapper
     {
         tubular = StandIn.Copy(m, w * h * d);
         this.w = w; this.h = h; this.d = d;
-        this.sx = sx; this.sy = sy; this.sz = sz;
         return StandIn.Voxels(tubular).Any();
     }
 

@@ -26,7 +26,6 @@ namespace Kitware.VTK
         internal const int VTK_UNSIGNED_CHAR = 3, VTK_SHORT = 4;
         int[] dims = { 0, 0, 0 };
         double[] spacing = { 1, 1, 1 };
-        double[] origin = { 0, 0, 0 };
         int scalarType = VTK_SHORT;
         IntPtr scalars;
         long bytes;
@@ -48,7 +47,8 @@ namespace Kitware.VTK
         public int[] GetDimensions() { return (int[])dims.Clone(); }
         public void SetSpacing(double x, double y, double z) { spacing = new[] { x, y, z }; }
         public double[] GetSpacing() { return (double[])spacing.Clone(); }
-        public void SetOrigin(double x, double y, double z) { origin = new[] { x, y, z }; }
+        /// <summary>Nothing reads the origin back, so it is not kept.</summary>
+        public void SetOrigin(double x, double y, double z) { }
 
         public static void SetScalarType(int type, vtkInformation info) { info.ScalarType = type; }
         public static void SetNumberOfScalarComponents(int n, vtkInformation info) { info.Components = n; }

@@ -12,7 +12,6 @@ public unsafe class LV_MO_AnalysisWrapper
     public int m_ESIndex, m_EDIndex, m_PolarMapColumns, m_PolarMapRows;
     public float* m_ES_PolarMap, m_ED_PolarMap, m_Thick_PolarMap, m_Motion_PolarMap;
     public float m_EF, m_EDV, m_ESV, m_SV, m_CO, m_MM, m_SI, m_CI, m_MOV, m_MMI, m_BSA;
-    int[] allDims;
     Volume vol;
     int series, slices, perSeries;
     float hr, height, weight;
@@ -21,12 +20,8 @@ public unsafe class LV_MO_AnalysisWrapper
     float* volumes, bottom, top, coordinate;
     readonly Results results = new Results();
 
-    /// <summary>layer counts the slices of all count series.</summary>
-    public bool SetAllDims(int w, int h, int layer, int count)
-    {
-        allDims = new[] { w, h, layer, count };
-        return true;
-    }
+    /// <summary>RepeatSetData hands the same sizes again, so they are not kept here.</summary>
+    public bool SetAllDims(int w, int h, int layer, int count) { return true; }
 
     /// <summary>The seriesNum series lie one after another; dims[2] counts the slices of all of them.</summary>
     public bool RepeatSetData(short* data, int* dims, float* spacing, int seriesNum)

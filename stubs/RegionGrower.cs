@@ -46,9 +46,8 @@ public class OrganRegionGrowAlgoWrapper : RegionGrowWrapper { }
 
 public class VascularRegionGrowAlgoWrapper : RegionGrowWrapper
 {
-    bool cardiacModel;
-
-    public void CardiacModelOn() { cardiacModel = true; }
+    /// <summary>The grow rule is the same in the cardiac model.</summary>
+    public void CardiacModelOn() { }
 }
 
 public unsafe class LiverNidusRegionGrowWapper : RegionGrower

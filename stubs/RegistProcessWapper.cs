@@ -4,16 +4,15 @@
 public unsafe class RegistProcessWapper
 {
     int registMode;
-    bool roughRegFlag;
-    float[] elasticZoomCoefficient;
     Volume cta, ct, ct1, ct3;
     short* imageDataFix, liverCT1Fix, liverCT3Fix;
     int runs;
     readonly Results results = new Results();
 
     public void SetRegistMode(int mode) { registMode = mode; }
-    public void SetRoughRegFlag(bool flag) { roughRegFlag = flag; }
-    public void SetElasticZoomCoefficient(float first, float second) { elasticZoomCoefficient = new[] { first, second }; }
+    /// <summary>No rough or elastic step is attempted, so these settings are not kept.</summary>
+    public void SetRoughRegFlag(bool flag) { }
+    public void SetElasticZoomCoefficient(float first, float second) { }
 
     public void SetImageDataCTA(short* p, int w, int h, int d, float sx, float sy, float sz)
     {

@@ -17,7 +17,6 @@ public unsafe class SelectVesselAnalysisWapper
     public byte* m_MarkSection3D, m_MarkSection2D, m_CalcificationMarkSection2D, m_CalcificationMarkSection3D;
     public float[] m_LongAxisPoint1 = new float[2], m_LongAxisPoint2 = new float[2], m_ShortAxisPoint1 = new float[2], m_ShortAxisPoint2 = new float[2];
 
-    int model;
     Volume vol;
     float[] line;
     short[] sections;
@@ -25,7 +24,8 @@ public unsafe class SelectVesselAnalysisWapper
     float[] areas;
     readonly Results results = new Results();
 
-    public void SetVesselModel(int m) { model = m; }
+    /// <summary>The stand-in's rules are the same for every vessel model.</summary>
+    public void SetVesselModel(int m) { }
 
     public bool SetSelectVesselData(short* p, int w, int h, int d, float sx, float sy, float sz, float* line, int n)
     {

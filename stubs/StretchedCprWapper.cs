@@ -17,7 +17,6 @@ public unsafe class StretchedCprWapper
     double[] columnStep;
     int blendMode, pad;
     float thickness;
-    bool extend;
 
     public bool SetImageData(short* p, int w, int h, int d, float sx, float sy, float sz)
     {
@@ -35,7 +34,8 @@ public unsafe class StretchedCprWapper
 
     public void SetBlendThickness(float t) { thickness = t; }
 
-    public void SetExtendMode(bool f) { extend = f; }
+    /// <summary>The stand-in's image spans the centre line alone, in either extend mode.</summary>
+    public void SetExtendMode(bool f) { }
 
     /// <summary>Mode 1: the greatest, mode 2: the mean of the samples; any other mode has one sample.</summary>
     short Blend(IEnumerable<short> samples)

@@ -1,6 +1,6 @@
 // Stand-in for Kitware.VTK (ActiViz .NET), which is not served here: a small working replacement
 // holding only the members that src/ calls. Image scalars live in zeroed unmanaged memory, freed when
-// the image is collected, and the pipeline is the plain pull of one output port into one filter.
+// the image is disposed, and the pipeline is the plain pull of one output port into one filter.
 using System;
 using System.Runtime.InteropServices;
 
@@ -21,26 +21,21 @@ namespace Kitware.VTK
         internal Func<vtkImageData> Output;
     }
 
-    public class vtkImageData
+    public class vtkImageData : IDisposable
     {
         internal const int VTK_UNSIGNED_CHAR = 3, VTK_SHORT = 4;
         int[] dims = { 0, 0, 0 };
         double[] spacing = { 1, 1, 1 };
         int scalarType = VTK_SHORT;
         IntPtr scalars;
-        long bytes;
 
         public static vtkImageData New() { return new vtkImageData(); }
 
-        /// <summary>Frees the scalars when the image is collected.</summary>
-        ~vtkImageData() { Free(); }
-
-        void Free()
+        /// <summary>Frees the scalars.</summary>
+        public void Dispose()
         {
-            if (bytes == 0) return;
             Marshal.FreeHGlobal(scalars);
-            GC.RemoveMemoryPressure(bytes);
-            bytes = 0;
+            scalars = IntPtr.Zero;
         }
 
         public void SetDimensions(int x, int y, int z) { dims = new[] { x, y, z }; }
@@ -60,10 +55,9 @@ namespace Kitware.VTK
                 throw new NotSupportedException("scalar type " + info.ScalarType);
             scalarType = info.ScalarType;
             int count = dims[0] * dims[1] * dims[2] * info.Components * (scalarType == VTK_SHORT ? 2 : 1);
-            Free();
+            Dispose();
             scalars = Marshal.AllocHGlobal(Math.Max(count, 1));
             Marshal.Copy(new byte[count], 0, scalars, count);
-            GC.AddMemoryPressure(bytes = Math.Max(count, 1));
         }
 
         public IntPtr GetScalarPointer() { return scalars; }

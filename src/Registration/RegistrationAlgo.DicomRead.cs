@@ -21,6 +21,7 @@ namespace Melvevan.WS.Algorithm.Registration {
             spaceY = (float)spacing[1];
             spaceZ = (float)spacing[2];
             data = DataHelper.GetShortArray(image);
+            image.Dispose();
         }
     }
 }

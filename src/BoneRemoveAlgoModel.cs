@@ -225,11 +225,11 @@ namespace Melvevan.WS.Algorithm
         }
 
         /// <summary>
-        /// Releases only the abdomen wrapper.
+        /// Releases only the abdomen wrapper, when one was created.
         /// </summary>
         public void Clear()
         {
-            this._vesselAbdomenAnalysisWapper.Release();
+            this._vesselAbdomenAnalysisWapper?.Release();
             this._imgData = null;
         }
 

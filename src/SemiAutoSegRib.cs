@@ -12,7 +12,7 @@ namespace Melvevan.WS.Algorithm
         /// Fixed view and column directions are passed to every reformat call.
         /// </summary>
         float[] viewDir = new float[3] { 0.7f, 0.7f, 0.0f };
-        float[] columnDir = new float[3] { 0.7f, 0.7f, 0.0f };
+        float[] columnDir = new float[3] { -0.7f, 0.7f, 0.0f };
 
         static SemiAutoSegRib algorithm;
         CSemiAutoSegmentTool wapper = new CSemiAutoSegmentTool();

@@ -78,6 +78,12 @@ public class RegionGrowAndManualSegTests
     {
         var algo = new LiverRegionGrowAlgo();
         Assert.Equal(mode < 3 ? Box : null, Grow(mode, algo.SetRegionGrowMode, algo.SetImageData, algo.SetSeedPoint, algo.ComputeRegionGrow));
+        // A new image reaches the grower: in an all-300 volume the same seed grows every voxel.
+        var all300 = Volumes.Image(Volumes.Filled(W, H, D, (short)300), W, H, D);
+        algo.SetImageData(all300);
+        algo.SetSeedPoint(1, 5, 4);
+        Assert.Equal(mode < 3 ? All : null, algo.ComputeRegionGrow()?.OrderBy(i => i));
+        GC.KeepAlive(all300);
         algo.Release();
     }
 

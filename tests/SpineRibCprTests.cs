@@ -101,9 +101,11 @@ public class SemiAutoSegRibTests
         int c = 0, r = 99, l = 0;
         var multi = SemiAutoSegRib.GetOneRib_Multi5CPRData(1f, ref c, ref r, ref l);
         Assert.Equal((2, 6, 5), (c, r, l));
-        // Layer 2 column 1 is the line; layer 0 column 0 lies 3 voxels off it along the diagonal.
+        // Layer 2 column 1 is the line; layer 0 column 0 lies off it; layer 2 column 0 of row 0
+        // lies one step along the column direction, which is not the view direction, inside the bar.
         Assert.Equal(1000, multi[2 * 12 + 1]);
         Assert.Equal(100, multi[3 * 2]);
+        Assert.Equal(1000, multi[2 * 12]);
 
         c = 0; r = 0;
         var straight = SemiAutoSegRib.GetOneRib_CprStrainghten(ref c, ref r);

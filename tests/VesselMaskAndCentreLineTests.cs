@@ -114,6 +114,14 @@ public class VesselMaskAndCentreLineTests
         Assert.Null(model.GetImageData);
         Assert.Equal(bone, model.GetBoneMask());
         model.Dispose();
+
+        // Clear after a head-only start, with no abdomen wrapper, still drops the image.
+        var head = new BoneRemoveAlgoModel();
+        head.SetImageData(v, Dims, new float[] { 1, 1, 1 });
+        head.SetProtoIndex(0);
+        head.Clear();
+        Assert.Null(head.GetImageData);
+        head.Dispose();
     }
 
     [Fact]

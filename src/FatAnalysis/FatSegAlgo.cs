@@ -110,7 +110,7 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
                 fixed (ushort* visMaskPtr = veseralFatMask, suMaskPtr = subcutaneousFatMask) {
 
                     //放射影像脂肪分割调用
-                    fatSplitFlag = fatSegProcessWapper.FatSplitImageData(imagedata, layerNum, suMaskPtr, visMaskPtr, &S, &Z);
+                    fatSplitFlag = fatSplitFlag && fatSegProcessWapper.FatSplitImageData(imagedata, layerNum, suMaskPtr, visMaskPtr, &S, &Z);
 
                     //返回内脏脂肪Mask
                     fatAnalysisAlgoResult.veseralFatMask = new short[veseralFatMask.Length];

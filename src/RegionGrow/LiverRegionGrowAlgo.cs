@@ -22,6 +22,9 @@ namespace Melvevan.WS.Algorithm.RegionGrow {
         /// </summary>
         public void SetImageData(vtkImageData imageData) {
             this.image = imageData;
+            nidusRegionGrowWapper = null;
+            supplyRegionGrowWapper = null;
+            vesselRegionGrowWapper = null;
         }
 
         public void SetRegionGrowMode(int mode) {
@@ -39,8 +42,8 @@ namespace Melvevan.WS.Algorithm.RegionGrow {
             if(this.regionGrowMode == 0) {
                 if(nidusRegionGrowWapper == null) {
                     nidusRegionGrowWapper = new LiverNidusRegionGrowWapper();
-                    // Each wrapper gets the image buffer only once, when it is created, so a later
-                    // SetImageData does not reach a wrapper that already exists.
+                    // Each wrapper gets the image buffer once, when it is created; SetImageData
+                    // drops the wrappers so that a new image reaches them.
                     nidusRegionGrowWapper.SetData((short*)this.image.GetScalarPointer(), dims[0], dims[1], dims[2]);
                 }
 

@@ -26,7 +26,8 @@ namespace Melvevan.WS.Algorithm
         /// <summary>
         /// The output buffer is width*height*depth*2 bytes, one short per voxel. For example,
         /// 512x512x300 gives 157286400 bytes. The source stays pinned during the native call, and
-        /// both the pin and the buffer are released on either path. Returns null on failure.
+        /// both the pin and the buffer are released on every path, a throw included. Returns null
+        /// on failure.
         /// </summary>
         public short[] RemoveBed(short[] imageData,int[] dims,float[] spacings)
         {
@@ -37,25 +38,28 @@ namespace Melvevan.WS.Algorithm
             // address.
             GCHandle src = GCHandle.Alloc(imageData, GCHandleType.Pinned);//固定源数组指针            
             IntPtr intPtr = IntPtr.Zero;//创建非托管内存目标数组
-            intPtr = Marshal.AllocCoTaskMem(dims[0] * dims[1] * dims[2] * 2);//初始化非托管内存空间
-            bool isSucceed = RemoveBedBoard(src.AddrOfPinnedObject() , intPtr , dims , spacings);
-            var useTime = (double)(sp.ElapsedMilliseconds) / 1000.0;
-            Console.WriteLine(string.Format("去床板时间:{0}", useTime));
-            if (isSucceed)
+            try
             {
-                short[] destImgData = new short[dims[0] * dims[1] * dims[2]];//复制到目标数组中
-                Marshal.Copy(intPtr , destImgData, 0, dims[0] * dims[1] * dims[2]);
+                intPtr = Marshal.AllocCoTaskMem(dims[0] * dims[1] * dims[2] * 2);//初始化非托管内存空间
+                bool isSucceed = RemoveBedBoard(src.AddrOfPinnedObject() , intPtr , dims , spacings);
+                var useTime = (double)(sp.ElapsedMilliseconds) / 1000.0;
+                Console.WriteLine(string.Format("去床板时间:{0}", useTime));
+                if (isSucceed)
+                {
+                    short[] destImgData = new short[dims[0] * dims[1] * dims[2]];//复制到目标数组中
+                    Marshal.Copy(intPtr , destImgData, 0, dims[0] * dims[1] * dims[2]);
+                    return destImgData;
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            finally
+            {
                 Marshal.FreeCoTaskMem(intPtr);//释放非托管指针
                 src.Free();//指针不托管
-                GC.Collect();                
-                return destImgData;
-            }
-            else
-            {
-                src.Free();
-                Marshal.FreeCoTaskMem(intPtr);//释放非托管指针
                 GC.Collect();
-                return null;
             }
         }
 

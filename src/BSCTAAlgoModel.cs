@@ -67,7 +67,7 @@ namespace Melvevan.WS.Algorithm
             {
                 // Assumes the scalars are 16-bit signed; any other scalar type would be read as
                 // shorts. The vtkImageData must stay alive while the native side uses it.
-                short* ptrImageDataCTA = (short*)(void*)imageData.GetScalarPointer();
+                short* ptrImageDataCTA = (short*)imageData.GetScalarPointer();
                 return _BSCTAProcessWapper.SetImageDataCTA(ptrImageDataCTA,
                     _dims[0], _dims[1], _dims[2], (float)_spacings[0], (float)_spacings[1], (float)_spacings[2]);
             }
@@ -91,7 +91,7 @@ namespace Melvevan.WS.Algorithm
             var spacings = imageData.GetSpacing();
             unsafe
             {
-                short* ptrImageDataCT = (short*)(void*)imageData.GetScalarPointer();
+                short* ptrImageDataCT = (short*)imageData.GetScalarPointer();
                 return _BSCTAProcessWapper.SetImageDataCT(ptrImageDataCT,
                     dims[0], dims[1], dims[2], (float)spacings[0], (float)spacings[1], (float)spacings[2]);
             }
@@ -134,7 +134,7 @@ namespace Melvevan.WS.Algorithm
             _spacings = imageData.GetSpacing();
             unsafe
             {
-                short* ptrImageDataCTA = (short*)(void*)imageData.GetScalarPointer();
+                short* ptrImageDataCTA = (short*)imageData.GetScalarPointer();
                 fixed (byte* ptrBoneMask = boneMark)
                 {
                     fixed (byte* ptrVesselMask = VesselMark)

@@ -172,14 +172,14 @@ namespace Melvevan.WS.Algorithm
                         _vesselHeadAnalysisWapper = new VesselHeadAnalysisWapper();
                     }
 
-                    initFlag = _vesselHeadAnalysisWapper.SetImageData(imagePt, this.Dims[0], this.Dims[1], this.Dims[2], (float)this.Spacing[0], (float)this.Spacing[1], (float)this.Spacing[2]);
+                    initFlag = _vesselHeadAnalysisWapper.SetImageData(imagePt, this.Dims[0], this.Dims[1], this.Dims[2], this.Spacing[0], this.Spacing[1], this.Spacing[2]);
                 }else if (ProtoIndex == 3)
                 {
                     if (_vesselLimbsAnalysisWapper == null)
                     {
                         _vesselLimbsAnalysisWapper = new VesselLimbsAnalysisWapper();
                     }
-                    initFlag = _vesselLimbsAnalysisWapper.SetImageData(imagePt, this.Dims[0], this.Dims[1], this.Dims[2], (float)this.Spacing[0], (float)this.Spacing[1], (float)this.Spacing[2]);
+                    initFlag = _vesselLimbsAnalysisWapper.SetImageData(imagePt, this.Dims[0], this.Dims[1], this.Dims[2], this.Spacing[0], this.Spacing[1], this.Spacing[2]);
                 }
                 else
                 {
@@ -187,7 +187,7 @@ namespace Melvevan.WS.Algorithm
                     {
                         _vesselAbdomenAnalysisWapper = new VesselAbdomenAnalysisWapper();
                     }
-                    initFlag = _vesselAbdomenAnalysisWapper.SetImageData(imagePt, this.Dims[0], this.Dims[1], this.Dims[2], (float)this.Spacing[0], (float)this.Spacing[1], (float)this.Spacing[2]);
+                    initFlag = _vesselAbdomenAnalysisWapper.SetImageData(imagePt, this.Dims[0], this.Dims[1], this.Dims[2], this.Spacing[0], this.Spacing[1], this.Spacing[2]);
                 }
 
                 return initFlag;

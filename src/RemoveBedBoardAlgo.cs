@@ -42,7 +42,7 @@ namespace Melvevan.WS.Algorithm
             {
                 intPtr = Marshal.AllocCoTaskMem(dims[0] * dims[1] * dims[2] * 2);//初始化非托管内存空间
                 bool isSucceed = RemoveBedBoard(src.AddrOfPinnedObject() , intPtr , dims , spacings);
-                var useTime = (double)(sp.ElapsedMilliseconds) / 1000.0;
+                var useTime = sp.ElapsedMilliseconds / 1000.0;
                 Console.WriteLine(string.Format("去床板时间:{0}", useTime));
                 if (isSucceed)
                 {
@@ -74,7 +74,7 @@ namespace Melvevan.WS.Algorithm
             IntPtr intPtr = IntPtr.Zero;//创建非托管内存目标数组
             intPtr = Marshal.AllocCoTaskMem(dims[0]*dims[1]*dims[2]);//初始化非托管内存空间
             bool isSucceed = RemoveBedBoardGetMask(imageData, intPtr, dims, spacings);
-            var useTime = (double)(sp.ElapsedMilliseconds) / 1000.0;
+            var useTime = sp.ElapsedMilliseconds / 1000.0;
             Console.WriteLine(string.Format("去床板时间:{0}", useTime));
             if (isSucceed)
             {              
@@ -105,7 +105,7 @@ namespace Melvevan.WS.Algorithm
             IntPtr intPtr = IntPtr.Zero;//创建非托管内存目标数组
             intPtr = Marshal.AllocCoTaskMem(dims[0] * dims[1] * dims[2]);//初始化非托管内存空间
             bool isSucceed = RemoveBedBoardGetMask((short*)imageData.GetScalarPointer(), intPtr, dims, spacing);
-            var useTime = (double)(sp.ElapsedMilliseconds) / 1000.0;
+            var useTime = sp.ElapsedMilliseconds / 1000.0;
             Console.WriteLine(string.Format("去床板时间:{0}", useTime));
             if (isSucceed)
             {

@@ -181,7 +181,7 @@ namespace Melvevan.WS.Algorithm
                 {
                     _vesselHeadAnalysisWapper = new VesselHeadAnalysisWapper();
                 }
-                initImg = _vesselHeadAnalysisWapper.SetImageData(imgPtr, this.Dims[0], this.Dims[1], this.Dims[2], (float)this.Spacing[0], (float)this.Spacing[1], (float)this.Spacing[2]);
+                initImg = _vesselHeadAnalysisWapper.SetImageData(imgPtr, this.Dims[0], this.Dims[1], this.Dims[2], this.Spacing[0], this.Spacing[1], this.Spacing[2]);
             }
             else if (ProtoIndex == 3)
             {
@@ -189,7 +189,7 @@ namespace Melvevan.WS.Algorithm
                 {
                     _vesselLimbsAnalysisWapper = new VesselLimbsAnalysisWapper();
                 }
-                initImg = _vesselLimbsAnalysisWapper.SetImageData(imgPtr, this.Dims[0], this.Dims[1], this.Dims[2], (float)this.Spacing[0], (float)this.Spacing[1], (float)this.Spacing[2]);
+                initImg = _vesselLimbsAnalysisWapper.SetImageData(imgPtr, this.Dims[0], this.Dims[1], this.Dims[2], this.Spacing[0], this.Spacing[1], this.Spacing[2]);
             }
             else
             {
@@ -197,7 +197,7 @@ namespace Melvevan.WS.Algorithm
                 {
                     _vesselAbdomenAnalysisWapper = new VesselAbdomenAnalysisWapper();
                 }
-                initImg = _vesselAbdomenAnalysisWapper.SetImageData(imgPtr, this.Dims[0], this.Dims[1], this.Dims[2], (float)this.Spacing[0], (float)this.Spacing[1], (float)this.Spacing[2]);
+                initImg = _vesselAbdomenAnalysisWapper.SetImageData(imgPtr, this.Dims[0], this.Dims[1], this.Dims[2], this.Spacing[0], this.Spacing[1], this.Spacing[2]);
             }
             return initImg;
         }
@@ -445,7 +445,7 @@ namespace Melvevan.WS.Algorithm
                 else
                 {
                    
-                    lines2=  lines2 = _vesselAbdomenAnalysisWapper.GetSelectLine(i, &lineNum);
+                    lines2 = _vesselAbdomenAnalysisWapper.GetSelectLine(i, &lineNum);
                 }
 
 

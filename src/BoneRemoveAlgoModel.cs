@@ -268,8 +268,7 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         private vtkImageData ShortToImageData(short[] imgArr, int[] dims, float[] spacing)
         {
-            vtkInformation inInfor;
-            inInfor = vtkInformation.New();
+            vtkInformation inInfor = vtkInformation.New();
             vtkImageData imgData = vtkImageData.New();
             imgData.SetDimensions(dims[0], dims[1], dims[2]);
             vtkImageData.SetScalarType(VtkShortScalarType, inInfor);
@@ -288,8 +287,7 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         private vtkImageData ByteToImageData(byte[] img, int[] dims, float[] spacings)
         {
-            vtkInformation inInfor;
-            inInfor = vtkInformation.New();
+            vtkInformation inInfor = vtkInformation.New();
             vtkImageData imgData = vtkImageData.New();
             imgData.SetDimensions(dims[0], dims[1], dims[2]);
             vtkImageData.SetScalarType(VtkUnsignedCharScalarType, inInfor);

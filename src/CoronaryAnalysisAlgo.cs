@@ -153,8 +153,6 @@ namespace Melvevan.WS.Algorithm
             if(!flag)
                 return null;
             int count = this.selectVesselAnalysisWapper.m_ConterPointNums2D;
-            Int16 *imageSection2D = this.selectVesselAnalysisWapper.m_ImageSection2D;
-            byte *MarkSection2D = this.selectVesselAnalysisWapper.m_MarkSection2D;
             float *contourPoints2D = this.selectVesselAnalysisWapper.m_ContourPoints2D;
             float longAlixLength2D = this.selectVesselAnalysisWapper.m_LongAxisLength2D;
             float shortAlixLength2D = this.selectVesselAnalysisWapper.m_ShortAxisLength2D;
@@ -193,8 +191,7 @@ namespace Melvevan.WS.Algorithm
             for (int j = 0; j < count; j++)
             {
                 this.selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(j);
-                float longAlixLength2D = this.selectVesselAnalysisWapper.m_LongAxisLength2D;
-                LongAxisArry[j] = longAlixLength2D;
+                LongAxisArry[j] = this.selectVesselAnalysisWapper.m_LongAxisLength2D;
             }
             return LongAxisArry;
         }
@@ -207,9 +204,7 @@ namespace Melvevan.WS.Algorithm
             for (int j = 0; j < count; j++)
             {
                 this.selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(j);
-
-                float shortAlixLength2D = this.selectVesselAnalysisWapper.m_ShortAxisLength2D;
-                ShortAxisArry[j] = shortAlixLength2D;
+                ShortAxisArry[j] = this.selectVesselAnalysisWapper.m_ShortAxisLength2D;
             }
             return ShortAxisArry;
         }

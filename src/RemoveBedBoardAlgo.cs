@@ -71,8 +71,7 @@ namespace Melvevan.WS.Algorithm
         {
             System.Diagnostics.Stopwatch sp = new System.Diagnostics.Stopwatch();
             sp.Start();                        
-            IntPtr intPtr = IntPtr.Zero;//创建非托管内存目标数组
-            intPtr = Marshal.AllocCoTaskMem(dims[0]*dims[1]*dims[2]);//初始化非托管内存空间
+            IntPtr intPtr = Marshal.AllocCoTaskMem(dims[0]*dims[1]*dims[2]);//初始化非托管内存空间
             bool isSucceed = RemoveBedBoardGetMask(imageData, intPtr, dims, spacings);
             var useTime = sp.ElapsedMilliseconds / 1000.0;
             Console.WriteLine(string.Format("去床板时间:{0}", useTime));
@@ -102,8 +101,7 @@ namespace Melvevan.WS.Algorithm
             sp.Start();
             int[] dims = imageData.GetDimensions();
             double[] spacing = imageData.GetSpacing();
-            IntPtr intPtr = IntPtr.Zero;//创建非托管内存目标数组
-            intPtr = Marshal.AllocCoTaskMem(dims[0] * dims[1] * dims[2]);//初始化非托管内存空间
+            IntPtr intPtr = Marshal.AllocCoTaskMem(dims[0] * dims[1] * dims[2]);//初始化非托管内存空间
             bool isSucceed = RemoveBedBoardGetMask((short*)imageData.GetScalarPointer(), intPtr, dims, spacing);
             var useTime = sp.ElapsedMilliseconds / 1000.0;
             Console.WriteLine(string.Format("去床板时间:{0}", useTime));

@@ -312,7 +312,6 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         public unsafe void GetPairLineVesselMark(int beginPos, int endPos,vtkImageData  vtkImage1, vtkImageData  vtkImage2)
         {
-             int[] backArray = null;
             int* vesselMarkMannul;
             short* image1Ptr, image2Ptr;
             int pointNum = 0;
@@ -323,7 +322,6 @@ namespace Melvevan.WS.Algorithm
             else
                 vesselMarkMannul = _vesselAbdomenAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
 
-            backArray = new int[pointNum];
             if (vesselMarkMannul != null)
             {
                 image1Ptr = (short*)vtkImage1.GetScalarPointer().ToPointer();
@@ -525,7 +523,6 @@ namespace Melvevan.WS.Algorithm
             int m_CollumnsStraighten = _selectVesselAnalysisWapper.m_ColumnsStraighten;
             int m_rowsStrightens = _selectVesselAnalysisWapper.m_RowsStraighten;
             float m_SpacingStraighten = _selectVesselAnalysisWapper.m_SpacingStraighten;
-            float angleget = _selectVesselAnalysisWapper.m_Angle;
             short[] StraightenImageData;
             short* imageStraightenGet = _selectVesselAnalysisWapper.m_ImageStraighten;
             if (imageStraightenGet != null)
@@ -660,8 +657,6 @@ namespace Melvevan.WS.Algorithm
                 return model;
             }
             int m_ConterPointNums = _selectVesselAnalysisWapper.m_ConterPointNums2D;
-            var m_ImageSection2DGet = _selectVesselAnalysisWapper.m_ImageSection2D;
-            var m_MarkSection2DGet = _selectVesselAnalysisWapper.m_MarkSection2D;
             float* m_ContourPointsGet = _selectVesselAnalysisWapper.m_ContourPoints2D;
             float m_LongAxisLength = _selectVesselAnalysisWapper.m_LongAxisLength2D;
             float m_ShortAxisLength = _selectVesselAnalysisWapper.m_ShortAxisLength2D;
@@ -709,8 +704,7 @@ namespace Melvevan.WS.Algorithm
             for (int layer = 0; layer < layerNum; layer++)
             {
                 _selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(layer);
-                float m_LongAxisLength = _selectVesselAnalysisWapper.m_LongAxisLength2D;
-                airs[layer] = m_LongAxisLength;
+                airs[layer] = _selectVesselAnalysisWapper.m_LongAxisLength2D;
             }
             return airs;
         }
@@ -724,8 +718,7 @@ namespace Melvevan.WS.Algorithm
             for (int layer = 0; layer < layerNum; layer++)
             {
                 _selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(layer);
-                float m_ShortAxisLength = _selectVesselAnalysisWapper.m_ShortAxisLength2D;
-                airs[layer] = m_ShortAxisLength;
+                airs[layer] = _selectVesselAnalysisWapper.m_ShortAxisLength2D;
             }
             return airs;
         }
@@ -735,18 +728,14 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         public float GetNarrowRateByTow(int referIndexFront, int referIndexBehid, int selectIndex)
         {
-            float getNarrowRate = 0;
-            getNarrowRate = _selectVesselAnalysisWapper.GetNarrowRateByTwo(referIndexFront, referIndexBehid, selectIndex);
-            return getNarrowRate;
+            return _selectVesselAnalysisWapper.GetNarrowRateByTwo(referIndexFront, referIndexBehid, selectIndex);
         }
         /// <summary>
         /// Narrowing rate of selectIndex, measured against a single reference section.
         /// </summary>
         public float GetNarrowRateBySingle(int referIndexFront,  int selectIndex)
         {
-            float getNarrowRate;
-            getNarrowRate = _selectVesselAnalysisWapper.GetNarrowBySingle(referIndexFront,  selectIndex);
-            return getNarrowRate;
+            return _selectVesselAnalysisWapper.GetNarrowBySingle(referIndexFront,  selectIndex);
         }
         public void VesselCalcificationAnalysis( )
         {

@@ -13,8 +13,8 @@ namespace Melvevan.WS.Renderer
         /// <summary>
         /// VTK scalar type codes: 4 is signed short and 3 is unsigned char.
         /// </summary>
-        private const int VtkShortScalarType = 4;
-        private const int VtkUnsignedCharScalarType = 3;
+        internal const int VtkShortScalarType = 4;
+        internal const int VtkUnsignedCharScalarType = 3;
 
         public static vtkImageData ShortToImage(short[] imgArr, int[] dims, double[] spacing)
         {

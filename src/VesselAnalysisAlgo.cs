@@ -115,9 +115,9 @@ namespace Melvevan.WS.Algorithm
             this.Dims = _imgReader.GetOutput().GetDimensions();
             var spacing = _imgReader.GetOutput().GetSpacing();
             this.Spacing = new float[] { (float)spacing[0], (float)spacing[1], (float)spacing[2] };
-            // VTK scalar type 4 is short. Any other type is cast to short first, because every
-            // wrapper reads the buffer as a short array.
-            if (_imgReader.GetOutput().GetScalarType()!=4)
+            // Any scalar type other than short is cast to short first, because every wrapper reads
+            // the buffer as a short array.
+            if (_imgReader.GetOutput().GetScalarType()!=DataHelper.VtkShortScalarType)
             {
                 vtkImageCast imageCast=vtkImageCast.New();
                 imageCast.SetInputConnection(_imgReader.GetOutputPort());
@@ -578,7 +578,7 @@ namespace Melvevan.WS.Algorithm
             vtkInformation inf = vtkInformation.New();
             vtkImageData image = vtkImageData.New();
             image.SetDimensions(dims[0], dims[1], dims[2]);
-            vtkImageData.SetScalarType(4, inf);
+            vtkImageData.SetScalarType(DataHelper.VtkShortScalarType, inf);
             vtkImageData.SetNumberOfScalarComponents(1, inf);
             image.SetSpacing(spacing[0], spacing[1], spacing[2]);
             image.SetOrigin(0, 0, 0);
@@ -806,7 +806,7 @@ namespace Melvevan.WS.Algorithm
             vtkInformation inf = vtkInformation.New();
             vtkImageData image = vtkImageData.New();
             image.SetDimensions(dims[0], dims[1], dims[2]);
-            vtkImageData.SetScalarType(3, inf);
+            vtkImageData.SetScalarType(DataHelper.VtkUnsignedCharScalarType, inf);
             vtkImageData.SetNumberOfScalarComponents(1, inf);
             image.SetSpacing(spacings[0], spacings[1], spacings[2]);
             image.SetOrigin(0, 0, 0);

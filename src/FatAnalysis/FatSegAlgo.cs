@@ -55,11 +55,11 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
             bool fatSplitFlag = false;
 
             try {
-                fixed (ushort* visMaskPtr = visMask, suMaskPtr = subMask) {
+                fixed (ushort* visMaskPtr = visMask, subMaskPtr = subMask) {
 
                     // Only the counts are returned; the per-pixel masks are discarded after this
                     // call.
-                    fatSplitFlag = fatSegProcessWapper.FatSplit1S(imagedata, suMaskPtr, visMaskPtr, &subNum, &visNum);
+                    fatSplitFlag = fatSegProcessWapper.FatSplit1S(imagedata, subMaskPtr, visMaskPtr, &subNum, &visNum);
                 }
 
                 if(fatSplitFlag) {
@@ -95,10 +95,10 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
             ushort[] veseralFatMask = new ushort[512 * 512 * layerNum];
 
             //皮下脂肪计数
-            int S = 0;
+            int subNum = 0;
 
             //内脏脂肪计数
-            int Z = 0;
+            int visNum = 0;
 
             //放射影像脂肪分割标识
             bool fatSplitFlag = false;
@@ -107,10 +107,10 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
             fatSplitFlag = fatSegProcessWapper.SetLayers(startLayer, endLayer);
 
             try {
-                fixed (ushort* visMaskPtr = veseralFatMask, suMaskPtr = subcutaneousFatMask) {
+                fixed (ushort* visMaskPtr = veseralFatMask, subMaskPtr = subcutaneousFatMask) {
 
                     //放射影像脂肪分割调用
-                    fatSplitFlag = fatSplitFlag && fatSegProcessWapper.FatSplitImageData(imagedata, layerNum, suMaskPtr, visMaskPtr, &S, &Z);
+                    fatSplitFlag = fatSplitFlag && fatSegProcessWapper.FatSplitImageData(imagedata, layerNum, subMaskPtr, visMaskPtr, &subNum, &visNum);
 
                     //返回内脏脂肪Mask
                     fatAnalysisAlgoResult.veseralFatMask = new short[veseralFatMask.Length];
@@ -134,10 +134,10 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
                 //如果脂肪分割成功
                 if(fatSplitFlag) {
                     //返回皮下脂肪数
-                    fatAnalysisAlgoResult.subcutaneousFatNum = S;
+                    fatAnalysisAlgoResult.subcutaneousFatNum = subNum;
 
                     //返回内脏脂肪数
-                    fatAnalysisAlgoResult.veseralFatNum = Z;
+                    fatAnalysisAlgoResult.veseralFatNum = visNum;
 
                     // The same four variables are reused for every statistics call, so a failed
                     // call leaves the previous group's values in them.
@@ -197,35 +197,35 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
             ushort[] veseralFatMask = new ushort[512 * 512 * layerNum];
 
             //皮下脂肪计数
-            int S = 0;
+            int subNum = 0;
 
             //内脏脂肪计数
-            int Z = 0;
+            int visNum = 0;
 
             //脂肪分割标识
             bool fatSplitFlag = false;
 
-            ushort[] mask11 = new ushort[mask1.Length];
+            ushort[] startMask = new ushort[mask1.Length];
 
             // This writes to the console once for every nonzero element, from parallel threads.
             Parallel.For(0, mask1.Length, (int i) => {
-                mask11[i] = mask1[i];
-                if(mask11[i] > 0) {
+                startMask[i] = mask1[i];
+                if(startMask[i] > 0) {
                     Console.WriteLine("有标记");
                 }
             });
 
-            ushort[] mask22 = new ushort[mask2.Length];
+            ushort[] endMask = new ushort[mask2.Length];
 
             Parallel.For(0, mask2.Length, (int i) => {
-                mask22[i] = mask2[i];
+                endMask[i] = mask2[i];
             });
 
             try {
-                fixed (ushort* visMaskPtr = veseralFatMask, suMaskPtr = subcutaneousFatMask, mask11Ptr = mask11, mask22Ptr = mask22) {
+                fixed (ushort* visMaskPtr = veseralFatMask, subMaskPtr = subcutaneousFatMask, startMaskPtr = startMask, endMaskPtr = endMask) {
 
                     //扇形统计
-                    fatSplitFlag = fatSegProcessWapper.FatSplitPieChart(imagedata, layerNum, mask11Ptr, startLayer, mask22Ptr, endLayer, suMaskPtr, visMaskPtr, &S, &Z);
+                    fatSplitFlag = fatSegProcessWapper.FatSplitPieChart(imagedata, layerNum, startMaskPtr, startLayer, endMaskPtr, endLayer, subMaskPtr, visMaskPtr, &subNum, &visNum);
 
                     //返回内脏脂肪Mask
                     fatAnalysisAlgoResult.veseralFatMask = new short[veseralFatMask.Length];
@@ -245,10 +245,10 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
                 //如果脂肪分割成功
                 if(fatSplitFlag) {
                     //返回皮下脂肪数
-                    fatAnalysisAlgoResult.subcutaneousFatNum = S;
+                    fatAnalysisAlgoResult.subcutaneousFatNum = subNum;
 
                     //返回内脏脂肪数
-                    fatAnalysisAlgoResult.veseralFatNum = Z;
+                    fatAnalysisAlgoResult.veseralFatNum = visNum;
 
                     int max = 0; int min = 0; int mean = 0; float sd = 0;
 
@@ -298,19 +298,19 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
             ushort[] veseralFatMask = new ushort[512 * 512 * layerNum];
 
             //皮下脂肪计数
-            int S = 0;
+            int subNum = 0;
 
             //内脏脂肪计数
-            int Z = 0;
+            int visNum = 0;
 
             //脂肪分割标识
             bool fatSplitFlag = false;
 
             try {
-                fixed(ushort* visMaskPtr = veseralFatMask, suMaskPtr = subcutaneousFatMask, mask11Ptr = mask3D) {
+                fixed(ushort* visMaskPtr = veseralFatMask, subMaskPtr = subcutaneousFatMask, mask3DPtr = mask3D) {
 
                     //扇形统计
-                    fatSplitFlag = fatSegProcessWapper.FatSplitPieChart(imagedata, layerNum, mask11Ptr, suMaskPtr, visMaskPtr, &S, &Z);
+                    fatSplitFlag = fatSegProcessWapper.FatSplitPieChart(imagedata, layerNum, mask3DPtr, subMaskPtr, visMaskPtr, &subNum, &visNum);
 
                     //返回内脏脂肪Mask
                     fatAnalysisAlgoResult.veseralFatMask = new short[veseralFatMask.Length];
@@ -330,10 +330,10 @@ namespace Melvevan.WS.Algorithm.FatAnalysis {
                 //如果脂肪分割成功
                 if(fatSplitFlag) {
                     //返回皮下脂肪数
-                    fatAnalysisAlgoResult.subcutaneousFatNum = S;
+                    fatAnalysisAlgoResult.subcutaneousFatNum = subNum;
 
                     //返回内脏脂肪数
-                    fatAnalysisAlgoResult.veseralFatNum = Z;
+                    fatAnalysisAlgoResult.veseralFatNum = visNum;
 
                     int max = 0; int min = 0; int mean = 0; float sd = 0;
 

@@ -201,17 +201,17 @@ namespace Melvevan.WS.Algorithm
         public unsafe byte[] GetBoneMask()
         {
             byte[] mask = new byte[this.Dims[0] * this.Dims[1] * this.Dims[2]];
-            byte* BoneMark;
+            byte* boneMark;
             if(ProtoIndex == 0 || ProtoIndex == 1)
             {
-                BoneMark = _vesselHeadAnalysisWapper.GetBoneMark();
+                boneMark = _vesselHeadAnalysisWapper.GetBoneMark();
             }else if(ProtoIndex == 3)
             {
-                BoneMark = _vesselLimbsAnalysisWapper.GetBoneMark();
+                boneMark = _vesselLimbsAnalysisWapper.GetBoneMark();
             }
             else
             {
-                BoneMark = _vesselAbdomenAnalysisWapper.GetBoneMark();
+                boneMark = _vesselAbdomenAnalysisWapper.GetBoneMark();
             }
 
             
@@ -219,7 +219,7 @@ namespace Melvevan.WS.Algorithm
             // locking.
             System.Threading.Tasks.Parallel.For(0, this.Dims[0] * this.Dims[1] * this.Dims[2], i =>
             {
-                mask[i] = BoneMark[i];
+                mask[i] = boneMark[i];
             });
             return mask;
         }
@@ -239,26 +239,26 @@ namespace Melvevan.WS.Algorithm
         public unsafe byte[] GetVesselMaskAuto()
         {
             byte[] mask = new byte[this.Dims[0] * this.Dims[1] * this.Dims[2]];
-            byte* _vesselMark;
+            byte* vesselMark;
             if (ProtoIndex == 0 || ProtoIndex == 1)
             {
-                _vesselMark = _vesselHeadAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselHeadAnalysisWapper.GetVesselMark();
             }
             else if (ProtoIndex == 3)
             {
-                _vesselMark = _vesselLimbsAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselLimbsAnalysisWapper.GetVesselMark();
             }
             else
             {
-                _vesselMark = _vesselAbdomenAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselAbdomenAnalysisWapper.GetVesselMark();
             }
 
            
             System.Threading.Tasks.Parallel.For(0, this.Dims[0] * this.Dims[1] * this.Dims[2], i =>
             {
-                mask[i] = _vesselMark[i];
+                mask[i] = vesselMark[i];
             });
-            _vesselMark = null;
+            vesselMark = null;
             return mask;
         }
 

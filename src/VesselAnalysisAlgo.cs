@@ -227,41 +227,41 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         public unsafe byte[] GetBoneMask()
         {
-            byte* BoneMark;
+            byte* boneMark;
             byte[] mask = new byte[Dims[0] * Dims[1] * Dims[2]];
 
             if (ProtoIndex == 0 || ProtoIndex == 1)
-                BoneMark = _vesselHeadAnalysisWapper.GetBoneMark();
+                boneMark = _vesselHeadAnalysisWapper.GetBoneMark();
             else if (ProtoIndex == 3)
-                BoneMark = _vesselLimbsAnalysisWapper.GetBoneMark();
+                boneMark = _vesselLimbsAnalysisWapper.GetBoneMark();
             else
-                BoneMark = _vesselAbdomenAnalysisWapper.GetBoneMark();
+                boneMark = _vesselAbdomenAnalysisWapper.GetBoneMark();
             // Each index is written by exactly one iteration, so the parallel copy needs no
             // locking.
             Parallel.For(0, Dims[0] * Dims[1] * Dims[2], (i) =>
             {
-                mask[i] = BoneMark[i];
+                mask[i] = boneMark[i];
             });
             return mask;
         }
 
         public unsafe byte[] GetVesselMaskAuto()
         {
-            byte* _vesselMark;
+            byte* vesselMark;
             byte[] mask = new byte[Dims[0] * Dims[1] * Dims[2]];
 
 
             if (ProtoIndex == 0 || ProtoIndex == 1)
-                _vesselMark = _vesselHeadAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselHeadAnalysisWapper.GetVesselMark();
             else if (ProtoIndex == 3)
-                _vesselMark = _vesselLimbsAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselLimbsAnalysisWapper.GetVesselMark();
             else
-                _vesselMark = _vesselAbdomenAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselAbdomenAnalysisWapper.GetVesselMark();
             Parallel.For(0, Dims[0] * Dims[1] * Dims[2], (i) =>
             {
-                mask[i] = _vesselMark[i];
+                mask[i] = vesselMark[i];
             });
-            _vesselMark=null;
+            vesselMark=null;
             return mask;
         }
 
@@ -272,33 +272,33 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         public unsafe byte[] GetVesselMaskManual(int col,int row,int layer)
         {
-            byte* _vesselMark;
+            byte* vesselMark;
             byte[] mask = new byte[Dims[0] * Dims[1] * Dims[2]];
             int startPos = layer * Dims[0] * Dims[1] + row * Dims[0] + col;
-            bool HasResult;
+            bool hasResult;
             if (ProtoIndex == 0 || ProtoIndex == 1)
-                HasResult = _BSCTAProcessWapper.ComputeVesselMarkSelectPos(startPos);
+                hasResult = _BSCTAProcessWapper.ComputeVesselMarkSelectPos(startPos);
             else if (ProtoIndex == 3)
-                HasResult= _vesselLimbsAnalysisWapper.ComputeVesselMarkSelectPos(startPos);
+                hasResult= _vesselLimbsAnalysisWapper.ComputeVesselMarkSelectPos(startPos);
             else
-                HasResult= _vesselAbdomenAnalysisWapper.ComputeVesselMarkSelectPos(startPos);
-            if (!HasResult)
+                hasResult= _vesselAbdomenAnalysisWapper.ComputeVesselMarkSelectPos(startPos);
+            if (!hasResult)
             {
                 return null;
             }
             // For head protocols the mask is computed through _BSCTAProcessWapper but read back
             // from the head wrapper.
             if (ProtoIndex == 0 || ProtoIndex == 1)
-                _vesselMark = _vesselHeadAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselHeadAnalysisWapper.GetVesselMark();
             else if (ProtoIndex == 3)
-                _vesselMark = _vesselLimbsAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselLimbsAnalysisWapper.GetVesselMark();
             else
-                _vesselMark = _vesselAbdomenAnalysisWapper.GetVesselMark();
+                vesselMark = _vesselAbdomenAnalysisWapper.GetVesselMark();
             Parallel.For(0, Dims[0] * Dims[1] * Dims[2], (i) =>
             {
-                mask[i] = _vesselMark[i];
+                mask[i] = vesselMark[i];
             });
-            _vesselMark = null;
+            vesselMark = null;
             return mask;
         }
 
@@ -312,23 +312,23 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         public unsafe void GetPairLineVesselMark(int beginPos, int endPos,vtkImageData  vtkImage1, vtkImageData  vtkImage2)
         {
-            int* vesselMarkMannul;
+            int* pathIndices;
             short* image1Ptr, image2Ptr;
             int pointNum = 0;
             if (ProtoIndex == 0 || ProtoIndex == 1)
-                vesselMarkMannul = _BSCTAProcessWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
+                pathIndices = _BSCTAProcessWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
             else if (ProtoIndex == 3)
-                vesselMarkMannul = _vesselLimbsAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
+                pathIndices = _vesselLimbsAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
             else
-                vesselMarkMannul = _vesselAbdomenAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
+                pathIndices = _vesselAbdomenAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
 
-            if (vesselMarkMannul != null)
+            if (pathIndices != null)
             {
                 image1Ptr = (short*)vtkImage1.GetScalarPointer().ToPointer();
                  image2Ptr = (short*)vtkImage2.GetScalarPointer().ToPointer();
                 Parallel.For(0, pointNum, i =>
                 {
-                    image1Ptr[vesselMarkMannul[i]] = 1;
+                    image1Ptr[pathIndices[i]] = 1;
                 });
             }
           
@@ -341,17 +341,17 @@ namespace Melvevan.WS.Algorithm
         public unsafe int[] GetPairLineVesselMark(int beginPos, int endPos )
         {
             int pointNum = 0;
-            int* vesselMarkMannul;
+            int* pathIndices;
             if (ProtoIndex == 0 || ProtoIndex == 1)
-                vesselMarkMannul = _BSCTAProcessWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
+                pathIndices = _BSCTAProcessWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
             else if (ProtoIndex == 3)
-                vesselMarkMannul = _vesselLimbsAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
+                pathIndices = _vesselLimbsAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
             else
-                vesselMarkMannul = _vesselAbdomenAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
+                pathIndices = _vesselAbdomenAnalysisWapper.GetPairLineVesselMark(beginPos, endPos, &pointNum);
             int[] backArray = new int[pointNum];
             for (int i = 0; i < backArray.Length; i++)
             {
-                backArray[i] = vesselMarkMannul[i];
+                backArray[i] = pathIndices[i];
             }
             return backArray;
             
@@ -430,24 +430,24 @@ namespace Melvevan.WS.Algorithm
                 num = _vesselAbdomenAnalysisWapper.GetUnnamedLineNums();
             for (int i = 0; i < num; i++)
             {
-                float* lines2;
+                float* lineData;
                 float[] line;
                 int lineNum;
                 if (ProtoIndex == 0 || ProtoIndex == 1)
-                    lines2 = _BSCTAProcessWapper.GetSelectLine(i, &lineNum);
+                    lineData = _BSCTAProcessWapper.GetSelectLine(i, &lineNum);
                 else if (ProtoIndex == 3)
                 {
                 
-                    lines2 = _vesselLimbsAnalysisWapper.GetSelectLine(i, &lineNum);
+                    lineData = _vesselLimbsAnalysisWapper.GetSelectLine(i, &lineNum);
                 }
                 else
                 {
                    
-                    lines2 = _vesselAbdomenAnalysisWapper.GetSelectLine(i, &lineNum);
+                    lineData = _vesselAbdomenAnalysisWapper.GetSelectLine(i, &lineNum);
                 }
 
 
-                if (lineNum != 0&&lines2!=null)
+                if (lineNum != 0&&lineData!=null)
                 {
                     line = new float[lineNum * 3];
                   
@@ -455,7 +455,7 @@ namespace Melvevan.WS.Algorithm
                     // z triples is kept because each p maps to the same slot.
                     Parallel.For(0, lineNum * 3, p =>
                     {
-                        line[p] = lines2[p];
+                        line[p] = lineData[p];
                     });
                     lines.Add(line);
                 }
@@ -520,22 +520,22 @@ namespace Melvevan.WS.Algorithm
         {
             float imageRowSpacingStraighten = 1.0f;
             _selectVesselAnalysisWapper.GetImageStraighten(imageColumnsStraighten, imageRowSpacingStraighten, angle);
-            int m_CollumnsStraighten = _selectVesselAnalysisWapper.m_ColumnsStraighten;
-            int m_rowsStrightens = _selectVesselAnalysisWapper.m_RowsStraighten;
-            float m_SpacingStraighten = _selectVesselAnalysisWapper.m_SpacingStraighten;
+            int columnsStraighten = _selectVesselAnalysisWapper.m_ColumnsStraighten;
+            int rowsStraighten = _selectVesselAnalysisWapper.m_RowsStraighten;
+            float spacingStraighten = _selectVesselAnalysisWapper.m_SpacingStraighten;
             short[] StraightenImageData;
             short* imageStraightenGet = _selectVesselAnalysisWapper.m_ImageStraighten;
             if (imageStraightenGet != null)
             {
                 // Total pixel count of the single slice, e.g. 121 columns by 400 rows gives 48400
                 // shorts.
-                int num = m_CollumnsStraighten * m_rowsStrightens;
+                int num = columnsStraighten * rowsStraighten;
                 StraightenImageData = new short[num];
                 Parallel.For(0, num, i =>
                 {
                     StraightenImageData[i] = imageStraightenGet[i];
                 });
-                return ShortToImageData(StraightenImageData, new int[] { m_CollumnsStraighten, m_rowsStrightens, 1 }, new float[] { m_SpacingStraighten, m_SpacingStraighten, 0 });
+                return ShortToImageData(StraightenImageData, new int[] { columnsStraighten, rowsStraighten, 1 }, new float[] { spacingStraighten, spacingStraighten, 0 });
             }
             return null;
         }
@@ -629,16 +629,16 @@ namespace Melvevan.WS.Algorithm
             int narrowEndIndex = _selectVesselAnalysisWapper.m_NarrowEndIndex;
             int narrowIndex = _selectVesselAnalysisWapper.m_NarrowIndex;
             byte[] vesselMarkSection;
-            byte* VesselMarkSection = _selectVesselAnalysisWapper.m_MarkSection3D;
+            byte* markSection3D = _selectVesselAnalysisWapper.m_MarkSection3D;
             model = new NarrowModel() { NarrowBeginIndex = narrowBeginIndex, NarrowEndIndex = narrowEndIndex, NarrowIndex = narrowIndex, NarrowValue = narrowMaxRate };
-            if (VesselMarkSection != null)
+            if (markSection3D != null)
             {
                 // One byte per voxel of the section stack: columns x rows x layers.
-                int layerNumN = _selectVesselAnalysisWapper.m_ColumnsSection*_selectVesselAnalysisWapper.m_RowsSection*_selectVesselAnalysisWapper.m_LayersSection;
-                vesselMarkSection = new byte[layerNumN];
-                Parallel.For(0, layerNumN, i =>
+                int num = _selectVesselAnalysisWapper.m_ColumnsSection*_selectVesselAnalysisWapper.m_RowsSection*_selectVesselAnalysisWapper.m_LayersSection;
+                vesselMarkSection = new byte[num];
+                Parallel.For(0, num, i =>
                 {
-                    vesselMarkSection[i] = VesselMarkSection[i];
+                    vesselMarkSection[i] = markSection3D[i];
                 });
                 model.VesselMarkSection = vesselMarkSection;
             }
@@ -700,13 +700,13 @@ namespace Melvevan.WS.Algorithm
         public float[] GetAllLongAxis()
         {
             int layerNum = _selectVesselAnalysisWapper.m_LayersSection;
-            float[] airs = new float[layerNum];
+            float[] lengths = new float[layerNum];
             for (int layer = 0; layer < layerNum; layer++)
             {
                 _selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(layer);
-                airs[layer] = _selectVesselAnalysisWapper.m_LongAxisLength2D;
+                lengths[layer] = _selectVesselAnalysisWapper.m_LongAxisLength2D;
             }
-            return airs;
+            return lengths;
         }
         /// <summary>
         /// Same per-layer walk as GetAllLongAxis, collecting short-axis lengths instead.
@@ -714,13 +714,13 @@ namespace Melvevan.WS.Algorithm
         public float[] GetAllShortAxis()
         {
             int layerNum = _selectVesselAnalysisWapper.m_LayersSection;
-            float[] airs = new float[layerNum];
+            float[] lengths = new float[layerNum];
             for (int layer = 0; layer < layerNum; layer++)
             {
                 _selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(layer);
-                airs[layer] = _selectVesselAnalysisWapper.m_ShortAxisLength2D;
+                lengths[layer] = _selectVesselAnalysisWapper.m_ShortAxisLength2D;
             }
-            return airs;
+            return lengths;
         }
         /// <summary>
         /// Narrowing rate of selectIndex, measured against the two reference sections given by
@@ -772,9 +772,9 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         public unsafe vtkImageData CalcificationMarkSection3D()
         {
-            int num_3D = _selectVesselAnalysisWapper.m_ColumnsSection * _selectVesselAnalysisWapper.m_RowsSection * _selectVesselAnalysisWapper.m_LayersSection;
-            byte[] byteData = new byte[num_3D];
-            Parallel.For(0, num_3D, (i) =>
+            int num = _selectVesselAnalysisWapper.m_ColumnsSection * _selectVesselAnalysisWapper.m_RowsSection * _selectVesselAnalysisWapper.m_LayersSection;
+            byte[] byteData = new byte[num];
+            Parallel.For(0, num, (i) =>
             {
                 byteData[i] = _selectVesselAnalysisWapper.m_CalcificationMarkSection3D[i];
             });
@@ -788,9 +788,9 @@ namespace Melvevan.WS.Algorithm
         public unsafe float[] CalcificationContourPoints2D(int index)
         {
             _selectVesselAnalysisWapper.GetVesselCalcificationAnalysisEach(index);
-            int num_Array = _selectVesselAnalysisWapper.m_ConterPointNums2D;
-            float[] contourPoints=new float[num_Array*2];
-            for (int i = 0; i < num_Array * 2; i++)
+            int num = _selectVesselAnalysisWapper.m_ConterPointNums2D;
+            float[] contourPoints=new float[num*2];
+            for (int i = 0; i < num * 2; i++)
             {
                 contourPoints[i] = _selectVesselAnalysisWapper.m_CalcificationContourPoints2D[i];
             }

@@ -33,9 +33,9 @@ namespace Melvevan.WS.Algorithm
             Int16 *imageDataPtr = (Int16 *)imageData.GetScalarPointer().ToPointer();
             // The centre line is pinned only for this call, so the native side must copy it before
             // returning.
-            fixed (float* centerLIne = centerLine)
+            fixed (float* centerLinePtr = centerLine)
             {
-                return selectVesselAnalysisWapper.SetSelectVesselData(imageDataPtr, dims[0], dims[1], dims[2], (float)spacing[0], (float)spacing[1], (float)spacing[2], centerLIne, centerLine.Length / 3);
+                return selectVesselAnalysisWapper.SetSelectVesselData(imageDataPtr, dims[0], dims[1], dims[2], (float)spacing[0], (float)spacing[1], (float)spacing[2], centerLinePtr, centerLine.Length / 3);
             }
             
         }
@@ -123,12 +123,12 @@ namespace Melvevan.WS.Algorithm
         {
             bool flag = this.selectVesselAnalysisWapper.GetVesselNarrowAnalysis();
             if (!flag) return null;
-            float narrowModel = this.selectVesselAnalysisWapper.m_MaximumNarrowRate;
+            float narrowMaxRate = this.selectVesselAnalysisWapper.m_MaximumNarrowRate;
             int narrowBeginIdx = this.selectVesselAnalysisWapper.m_NarrowBeginIndex;
             int narrowEndIdx = this.selectVesselAnalysisWapper.m_NarrowEndIndex;
             int narrowIdx = this.selectVesselAnalysisWapper.m_NarrowIndex;
             byte *sectionMarkArr3D = this.selectVesselAnalysisWapper.m_MarkSection3D;
-            NarrowModel narrow = new NarrowModel() { NarrowBeginIndex = narrowBeginIdx, NarrowEndIndex = narrowEndIdx, NarrowIndex = narrowIdx, NarrowValue = narrowModel };
+            NarrowModel narrow = new NarrowModel() { NarrowBeginIndex = narrowBeginIdx, NarrowEndIndex = narrowEndIdx, NarrowIndex = narrowIdx, NarrowValue = narrowMaxRate };
             //计算出最大狭窄的图片数据
             if (sectionMarkArr3D != null)
             {
@@ -154,8 +154,8 @@ namespace Melvevan.WS.Algorithm
                 return null;
             int count = this.selectVesselAnalysisWapper.m_ConterPointNums2D;
             float *contourPoints2D = this.selectVesselAnalysisWapper.m_ContourPoints2D;
-            float longAlixLength2D = this.selectVesselAnalysisWapper.m_LongAxisLength2D;
-            float shortAlixLength2D = this.selectVesselAnalysisWapper.m_ShortAxisLength2D;
+            float longAxisLength2D = this.selectVesselAnalysisWapper.m_LongAxisLength2D;
+            float shortAxisLength2D = this.selectVesselAnalysisWapper.m_ShortAxisLength2D;
             float[] LongAxisPoint1 = new float[2];
             float[] LongAxisPoint2 = new float[2];
             float[] ShortAxisPoint1 = new float[2];
@@ -168,7 +168,7 @@ namespace Melvevan.WS.Algorithm
             ShortAxisPoint1[1] = this.selectVesselAnalysisWapper.m_ShortAxisPoint1[1];
             ShortAxisPoint2[0] = this.selectVesselAnalysisWapper.m_ShortAxisPoint2[0];
             ShortAxisPoint2[1] = this.selectVesselAnalysisWapper.m_ShortAxisPoint2[1];
-            SelectedSectionModel model = new SelectedSectionModel() { ConterPointNums = count, LongAxisLength = longAlixLength2D, ShortAxisLength = shortAlixLength2D, LongAxisPoint1 = new Point(LongAxisPoint1[0], LongAxisPoint1[1]), LongAxisPoint2 = new Point(LongAxisPoint2[0], LongAxisPoint2[1]), ShortAxisPoint1 = new Point(ShortAxisPoint1[0], ShortAxisPoint1[1]), ShortAxisPoint2 = new Point(ShortAxisPoint2[0], ShortAxisPoint2[1]) };
+            SelectedSectionModel model = new SelectedSectionModel() { ConterPointNums = count, LongAxisLength = longAxisLength2D, ShortAxisLength = shortAxisLength2D, LongAxisPoint1 = new Point(LongAxisPoint1[0], LongAxisPoint1[1]), LongAxisPoint2 = new Point(LongAxisPoint2[0], LongAxisPoint2[1]), ShortAxisPoint1 = new Point(ShortAxisPoint1[0], ShortAxisPoint1[1]), ShortAxisPoint2 = new Point(ShortAxisPoint2[0], ShortAxisPoint2[1]) };
             if (contourPoints2D != null)
             {
                 model.ContourPoints = new float[count * 2];
@@ -187,26 +187,26 @@ namespace Melvevan.WS.Algorithm
         public float[] GetAllLongAxis()
         {
             int count = this.selectVesselAnalysisWapper.m_LayersSection;
-            float[] LongAxisArry = new float[count];
+            float[] longAxes = new float[count];
             for (int j = 0; j < count; j++)
             {
                 this.selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(j);
-                LongAxisArry[j] = this.selectVesselAnalysisWapper.m_LongAxisLength2D;
+                longAxes[j] = this.selectVesselAnalysisWapper.m_LongAxisLength2D;
             }
-            return LongAxisArry;
+            return longAxes;
         }
 
 
         public float[] GetAllShortAxis()
         {
             int count = this.selectVesselAnalysisWapper.m_LayersSection;
-            float[] ShortAxisArry = new float[count];
+            float[] shortAxes = new float[count];
             for (int j = 0; j < count; j++)
             {
                 this.selectVesselAnalysisWapper.GetVesselNarrowAnalysisEach(j);
-                ShortAxisArry[j] = this.selectVesselAnalysisWapper.m_ShortAxisLength2D;
+                shortAxes[j] = this.selectVesselAnalysisWapper.m_ShortAxisLength2D;
             }
-            return ShortAxisArry;
+            return shortAxes;
         }
 
         /// <summary>

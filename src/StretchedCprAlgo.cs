@@ -30,9 +30,9 @@ namespace Melvevan.WS.Algorithm
         /// </summary>
         public unsafe bool SetCenterLine(float[] linePoints)
         {
-            fixed (float* i = linePoints)
+            fixed (float* linePointsPtr = linePoints)
             {
-                return stretchedCprWapperObj.SetCenterLine(i, linePoints.Length / 3);
+                return stretchedCprWapperObj.SetCenterLine(linePointsPtr, linePoints.Length / 3);
             }
         }
 

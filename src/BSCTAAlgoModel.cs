@@ -195,13 +195,13 @@ namespace Melvevan.WS.Algorithm
             var length = 0;
             unsafe
             {
-                float* helper = _BSCTAProcessWapper.GetLeftCarotid(&length);
-                if (helper != null)
+                float* line = _BSCTAProcessWapper.GetLeftCarotid(&length);
+                if (line != null)
                 {
                     var leftCarotid = new float[length * 3];
                     for (var i = 0; i < length * 3; i++)
                     {
-                        leftCarotid[i] = helper[i];
+                        leftCarotid[i] = line[i];
                     }
                     return leftCarotid;
                 }
@@ -215,13 +215,13 @@ namespace Melvevan.WS.Algorithm
             var length = 0;
             unsafe
             {
-                float* helper = _BSCTAProcessWapper.GetLeftVertebral(&length);
-                if (helper != null)
+                float* line = _BSCTAProcessWapper.GetLeftVertebral(&length);
+                if (line != null)
                 {
                     var leftVertebral = new float[length * 3];
                     for (var i = 0; i < length * 3; i++)
                     {
-                        leftVertebral[i] = helper[i];
+                        leftVertebral[i] = line[i];
                     }
                     return leftVertebral;
                 }
@@ -235,13 +235,13 @@ namespace Melvevan.WS.Algorithm
             var length = 0;
             unsafe
             {
-                float* helper = _BSCTAProcessWapper.GetRightCarotid(&length);
-                if (helper != null)
+                float* line = _BSCTAProcessWapper.GetRightCarotid(&length);
+                if (line != null)
                 {
                     var rightCarotid = new float[length * 3];
                     for (var i = 0; i < length * 3; i++)
                     {
-                        rightCarotid[i] = helper[i];
+                        rightCarotid[i] = line[i];
                     }
                     return rightCarotid;
                 }
@@ -255,13 +255,13 @@ namespace Melvevan.WS.Algorithm
             var length = 0;
             unsafe
             {
-                float* helper = _BSCTAProcessWapper.GetRightVertebral(&length);
-                if (helper != null)
+                float* line = _BSCTAProcessWapper.GetRightVertebral(&length);
+                if (line != null)
                 {
                     var rightVertebral = new float[length * 3];
                     for (var i = 0; i < length * 3; i++)
                     {
-                        rightVertebral[i] = helper[i];
+                        rightVertebral[i] = line[i];
                     }
                     return rightVertebral;
                 }

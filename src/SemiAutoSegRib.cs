@@ -100,20 +100,20 @@ namespace Melvevan.WS.Algorithm
                 return null;
             }
             short* p = null;
-            int num0, num1, num2;
-            num0 = column;
-            num1 = row;
-            num2 = layer;
+            int columnNum, rowNum, layerNum;
+            columnNum = column;
+            rowNum = row;
+            layerNum = layer;
             fixed (float* pViewDir = &algorithm.viewDir[0])
             {
                 fixed (float* pColumn = &algorithm.columnDir[0])
                 {
-                    p = algorithm.wapper.GetOneRib_Multi5CPRData(zSpace, pViewDir, pColumn,&num0,&num1,&num2);
+                    p = algorithm.wapper.GetOneRib_Multi5CPRData(zSpace, pViewDir, pColumn,&columnNum,&rowNum,&layerNum);
                 }
             }
-            column = num0;
-            row = num1;
-            layer = num2;
+            column = columnNum;
+            row = rowNum;
+            layer = layerNum;
             short[] output = new short[column * row * layer];
             Parallel.For(0, output.Length, i =>
              {
@@ -129,18 +129,18 @@ namespace Melvevan.WS.Algorithm
                 return null;
             }
             short* p = null;
-            int num0, num1;
-            num0 = column;
-            num1 = row;
+            int columnNum, rowNum;
+            columnNum = column;
+            rowNum = row;
             fixed (float* pViewDir = &algorithm.viewDir[0])
             {
                 fixed (float* pColumn = &algorithm.columnDir[0])
                 {
-                    p = algorithm.wapper.GetOneRib_CprStrainghten(pViewDir, pColumn, &num0, &num1);
+                    p = algorithm.wapper.GetOneRib_CprStrainghten(pViewDir, pColumn, &columnNum, &rowNum);
                 }
             }
-            column = num0;
-            row = num1;
+            column = columnNum;
+            row = rowNum;
             short[] output = new short[column*row];
             Parallel.For(0, output.Length, i =>
              {
@@ -160,20 +160,20 @@ namespace Melvevan.WS.Algorithm
                 return null;
             }
             short*p=null;
-            int num0, num1, num2;
-            num0 = column;
-            num1 = row;
-            num2 = layer;
+            int columnNum, rowNum, layerNum;
+            columnNum = column;
+            rowNum = row;
+            layerNum = layer;
             fixed (float* pViewDir = &algorithm.viewDir[0])
             {
                 fixed (float* pColumn = &algorithm.columnDir[0])
                 {
-                    p = algorithm.wapper.GetOneRib_CrossSection(xSpace, ySpace, fTheta, pViewDir, pColumn, &num0, &num1, &num2);
+                    p = algorithm.wapper.GetOneRib_CrossSection(xSpace, ySpace, fTheta, pViewDir, pColumn, &columnNum, &rowNum, &layerNum);
                 }
             }
-            column = num0;
-            row = num1;
-            layer = num2;
+            column = columnNum;
+            row = rowNum;
+            layer = layerNum;
             short[] output = new short[column * row * layer];
             Parallel.For(0, output.Length, i =>
               {

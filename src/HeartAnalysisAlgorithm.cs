@@ -46,9 +46,9 @@ namespace Melvevan.WS.Algorithm
             {
                 fixed(int* pDims=&dims[0])
                 {
-                    fixed(float* pSapce=&spaces[0])
+                    fixed(float* pSpace=&spaces[0])
                     {
-                       return algorithm.wapper.RepeatSetData(pDatas, pDims,pSapce, seriesNum);
+                       return algorithm.wapper.RepeatSetData(pDatas, pDims,pSpace, seriesNum);
                     }
                 }
             }
@@ -112,12 +112,12 @@ namespace Melvevan.WS.Algorithm
         public static unsafe float[] GetAllLVVolumes()
         {
             var LV = algorithm.wapper.Get_All_LV_Volumes();
-            float[] volumns = new float[algorithm.mCount];
-            Parallel.For(0, volumns.Length, i =>
+            float[] volumes = new float[algorithm.mCount];
+            Parallel.For(0, volumes.Length, i =>
               {
-                  volumns[i] = LV[i];
+                  volumes[i] = LV[i];
               });
-            return volumns;
+            return volumes;
         }
 
         /// <summary>

@@ -11,9 +11,9 @@ namespace Melvevan.WS.Algorithm.ManualSeg {
         /// Spacing is narrowed from double to float for the wrapper.
         /// </summary>
         unsafe public void SetImagData(vtkImageData imageData) {
-            int[] dimes = imageData.GetDimensions();
+            int[] dims = imageData.GetDimensions();
             double[] spacings = imageData.GetSpacing();
-            lineLabelSegWapper.SetImageData((short*)imageData.GetScalarPointer(), dimes[0], dimes[1], dimes[2], (float)spacings[0], (float)spacings[1], (float)spacings[2]);
+            lineLabelSegWapper.SetImageData((short*)imageData.GetScalarPointer(), dims[0], dims[1], dims[2], (float)spacings[0], (float)spacings[1], (float)spacings[2]);
         }
 
         public void SetLinePos(int pos1,int pos2) {
@@ -31,10 +31,10 @@ namespace Melvevan.WS.Algorithm.ManualSeg {
         /// </summary>
         unsafe public int[] GetSegIndexArray() {
             int resultLength = 0;
-            int* resaultArray = lineLabelSegWapper.GetSegIndexArray(&resultLength);
+            int* resultArray = lineLabelSegWapper.GetSegIndexArray(&resultLength);
             int[] segArray = new int[resultLength];
             for(int i = 0; i < resultLength; i++) {
-                segArray[i] = resaultArray[i];
+                segArray[i] = resultArray[i];
             }
             return segArray;
         }

@@ -83,12 +83,12 @@ namespace Melvevan.WS.Algorithm
             if (imageSection3DGet != null)
             {
                 int num = col * rows * layer;
-                Int16[] SectionData2D = new Int16[num];
+                Int16[] sectionData3D = new Int16[num];
                 System.Threading.Tasks.Parallel.For(0, num, i =>
                 {
-                    SectionData2D[i] = imageSection3DGet[i];
+                    sectionData3D[i] = imageSection3DGet[i];
                 });
-                return DataHelper.ShortToImage(SectionData2D, new int[] { col, rows, layer }, new double[] { spaceCol, spaceRow, 1.2f });
+                return DataHelper.ShortToImage(sectionData3D, new int[] { col, rows, layer }, new double[] { spaceCol, spaceRow, 1.2f });
             }
             return null;
         }
@@ -103,16 +103,16 @@ namespace Melvevan.WS.Algorithm
             if (!flag)  return null;
             float *sectionAreas = this.selectVesselAnalysisWapper.m_SectionAreaArray;
             int layerSection = this.selectVesselAnalysisWapper.m_LayersSection;
-            float[] SectionAreas = null;
+            float[] areas = null;
             if (sectionAreas != null)
             {
-                SectionAreas = new float[layerSection];
+                areas = new float[layerSection];
                 for (int i = 0; i < layerSection; i++)
                 {
-                    SectionAreas[i] = sectionAreas[i];
+                    areas[i] = sectionAreas[i];
                 }
             }
-            return SectionAreas;
+            return areas;
         }
 
         /// <summary>

@@ -523,19 +523,19 @@ namespace Melvevan.WS.Algorithm
             int columnsStraighten = _selectVesselAnalysisWapper.m_ColumnsStraighten;
             int rowsStraighten = _selectVesselAnalysisWapper.m_RowsStraighten;
             float spacingStraighten = _selectVesselAnalysisWapper.m_SpacingStraighten;
-            short[] StraightenImageData;
+            short[] straightenImageData;
             short* imageStraightenGet = _selectVesselAnalysisWapper.m_ImageStraighten;
             if (imageStraightenGet != null)
             {
                 // Total pixel count of the single slice, e.g. 121 columns by 400 rows gives 48400
                 // shorts.
                 int num = columnsStraighten * rowsStraighten;
-                StraightenImageData = new short[num];
+                straightenImageData = new short[num];
                 Parallel.For(0, num, i =>
                 {
-                    StraightenImageData[i] = imageStraightenGet[i];
+                    straightenImageData[i] = imageStraightenGet[i];
                 });
-                return ShortToImageData(StraightenImageData, new int[] { columnsStraighten, rowsStraighten, 1 }, new float[] { spacingStraighten, spacingStraighten, 0 });
+                return ShortToImageData(straightenImageData, new int[] { columnsStraighten, rowsStraighten, 1 }, new float[] { spacingStraighten, spacingStraighten, 0 });
             }
             return null;
         }
@@ -549,23 +549,23 @@ namespace Melvevan.WS.Algorithm
         public unsafe vtkImageData GetVesselSectionInfo()
         {
             _selectVesselAnalysisWapper.GetImageSection();
-            int m_Columns2D = _selectVesselAnalysisWapper.m_ColumnsSection;
-            int m_Rows2D = _selectVesselAnalysisWapper.m_RowsSection;
-            int m_Layers2D = _selectVesselAnalysisWapper.m_LayersSection;
-            float m_ColumnSpacing2D = _selectVesselAnalysisWapper.m_ColumnSpacingSection;
-            float m_RowSpacing2D = _selectVesselAnalysisWapper.m_RowSpacingSection;
-            short[] SectionData2D;
-            short* m_ImageSection3DGet = _selectVesselAnalysisWapper.m_ImageSection3D;
-            if (m_ImageSection3DGet != null)
+            int columns = _selectVesselAnalysisWapper.m_ColumnsSection;
+            int rows = _selectVesselAnalysisWapper.m_RowsSection;
+            int layers = _selectVesselAnalysisWapper.m_LayersSection;
+            float columnSpacing = _selectVesselAnalysisWapper.m_ColumnSpacingSection;
+            float rowSpacing = _selectVesselAnalysisWapper.m_RowSpacingSection;
+            short[] sectionData3D;
+            short* imageSection3D = _selectVesselAnalysisWapper.m_ImageSection3D;
+            if (imageSection3D != null)
             {
-                int num = m_Columns2D * m_Rows2D * m_Layers2D;
+                int num = columns * rows * layers;
 
-                SectionData2D = new short[num];
+                sectionData3D = new short[num];
                 Parallel.For(0, num, i =>
                 {
-                    SectionData2D[i] = m_ImageSection3DGet[i];
+                    sectionData3D[i] = imageSection3D[i];
                 });
-                return ShortToImageData(SectionData2D, new int[] { m_Columns2D, m_Rows2D, m_Layers2D },new float[] { m_ColumnSpacing2D, m_RowSpacing2D, 1.2f });
+                return ShortToImageData(sectionData3D, new int[] { columns, rows, layers },new float[] { columnSpacing, rowSpacing, 1.2f });
             }
             return null;
         }
@@ -599,14 +599,14 @@ namespace Melvevan.WS.Algorithm
             {
                 return areas;
             }
-            float* mSectionAreaArrayGet = _selectVesselAnalysisWapper.m_SectionAreaArray;
-            int m_Layers2D = _selectVesselAnalysisWapper.m_LayersSection;
-            if (mSectionAreaArrayGet != null)
+            float* sectionAreas = _selectVesselAnalysisWapper.m_SectionAreaArray;
+            int layers = _selectVesselAnalysisWapper.m_LayersSection;
+            if (sectionAreas != null)
             {
-                areas = new float[m_Layers2D];
-                Parallel.For(0, m_Layers2D, i =>
+                areas = new float[layers];
+                Parallel.For(0, layers, i =>
                 {
-                    areas[i] = mSectionAreaArrayGet[i];
+                    areas[i] = sectionAreas[i];
                 });
             }
             return areas;
@@ -656,37 +656,37 @@ namespace Melvevan.WS.Algorithm
             {
                 return model;
             }
-            int m_ConterPointNums = _selectVesselAnalysisWapper.m_ConterPointNums2D;
-            float* m_ContourPointsGet = _selectVesselAnalysisWapper.m_ContourPoints2D;
-            float m_LongAxisLength = _selectVesselAnalysisWapper.m_LongAxisLength2D;
-            float m_ShortAxisLength = _selectVesselAnalysisWapper.m_ShortAxisLength2D;
-            float[] m_LongAxisPoint1 = new float[2], m_LongAxisPoint2 = new float[2], m_ShortAxisPoint1 = new float[2], m_ShortAxisPoint2 = new float[2];
-            m_LongAxisPoint1[0] = _selectVesselAnalysisWapper.m_LongAxisPoint1[0];
-            m_LongAxisPoint1[1] = _selectVesselAnalysisWapper.m_LongAxisPoint1[1];
-            m_LongAxisPoint2[0] = _selectVesselAnalysisWapper.m_LongAxisPoint2[0];
-            m_LongAxisPoint2[1] = _selectVesselAnalysisWapper.m_LongAxisPoint2[1];
-            m_ShortAxisPoint1[0] = _selectVesselAnalysisWapper.m_ShortAxisPoint1[0];
-            m_ShortAxisPoint1[1] = _selectVesselAnalysisWapper.m_ShortAxisPoint1[1];
-            m_ShortAxisPoint2[0] = _selectVesselAnalysisWapper.m_ShortAxisPoint2[0];
-            m_ShortAxisPoint2[1] = _selectVesselAnalysisWapper.m_ShortAxisPoint2[1];
+            int contourPointNums = _selectVesselAnalysisWapper.m_ConterPointNums2D;
+            float* contourPoints2D = _selectVesselAnalysisWapper.m_ContourPoints2D;
+            float longAxisLength = _selectVesselAnalysisWapper.m_LongAxisLength2D;
+            float shortAxisLength = _selectVesselAnalysisWapper.m_ShortAxisLength2D;
+            float[] longAxisPoint1 = new float[2], longAxisPoint2 = new float[2], shortAxisPoint1 = new float[2], shortAxisPoint2 = new float[2];
+            longAxisPoint1[0] = _selectVesselAnalysisWapper.m_LongAxisPoint1[0];
+            longAxisPoint1[1] = _selectVesselAnalysisWapper.m_LongAxisPoint1[1];
+            longAxisPoint2[0] = _selectVesselAnalysisWapper.m_LongAxisPoint2[0];
+            longAxisPoint2[1] = _selectVesselAnalysisWapper.m_LongAxisPoint2[1];
+            shortAxisPoint1[0] = _selectVesselAnalysisWapper.m_ShortAxisPoint1[0];
+            shortAxisPoint1[1] = _selectVesselAnalysisWapper.m_ShortAxisPoint1[1];
+            shortAxisPoint2[0] = _selectVesselAnalysisWapper.m_ShortAxisPoint2[0];
+            shortAxisPoint2[1] = _selectVesselAnalysisWapper.m_ShortAxisPoint2[1];
             model = new SelectedSectionModel()
             {
-                ConterPointNums = m_ConterPointNums,
-                LongAxisLength = m_LongAxisLength,
-                ShortAxisLength = m_ShortAxisLength,
-                LongAxisPoint1=new Point(m_LongAxisPoint1[0], m_LongAxisPoint1[1]),
-                LongAxisPoint2 = new Point(m_LongAxisPoint2[0], m_LongAxisPoint2[1]),
-                ShortAxisPoint1 = new Point(m_ShortAxisPoint1[0], m_ShortAxisPoint1[1]),
-                ShortAxisPoint2 = new Point(m_ShortAxisPoint2[0], m_ShortAxisPoint2[1]),
+                ConterPointNums = contourPointNums,
+                LongAxisLength = longAxisLength,
+                ShortAxisLength = shortAxisLength,
+                LongAxisPoint1=new Point(longAxisPoint1[0], longAxisPoint1[1]),
+                LongAxisPoint2 = new Point(longAxisPoint2[0], longAxisPoint2[1]),
+                ShortAxisPoint1 = new Point(shortAxisPoint1[0], shortAxisPoint1[1]),
+                ShortAxisPoint2 = new Point(shortAxisPoint2[0], shortAxisPoint2[1]),
             };
-            if (m_ContourPointsGet!=null)
+            if (contourPoints2D!=null)
             {
                 // The contour is stored as x, y pairs in section coordinates, so n points take n *
                 // 2 floats.
-                model.ContourPoints=new float[m_ConterPointNums * 2];
-                for (int i = 0; i < m_ConterPointNums*2; i++)
+                model.ContourPoints=new float[contourPointNums * 2];
+                for (int i = 0; i < contourPointNums*2; i++)
                 {
-                    model.ContourPoints[i] = m_ContourPointsGet[i];
+                    model.ContourPoints[i] = contourPoints2D[i];
                 }
             }
             return model;
@@ -748,11 +748,11 @@ namespace Melvevan.WS.Algorithm
         public unsafe byte[] CalcificationMarkSection2D(int index)
         {
              _selectVesselAnalysisWapper.GetVesselCalcificationAnalysisEach(index);
-            int m_Columns = _selectVesselAnalysisWapper.m_ColumnsSection;
-            int m_Rows = _selectVesselAnalysisWapper.m_RowsSection;
-            byte[] mask = new byte[m_Columns * m_Rows];
+            int columns = _selectVesselAnalysisWapper.m_ColumnsSection;
+            int rows = _selectVesselAnalysisWapper.m_RowsSection;
+            byte[] mask = new byte[columns * rows];
 
-            Parallel.For(0, m_Columns * m_Rows, (i) =>
+            Parallel.For(0, columns * rows, (i) =>
             {
                 mask[i] = _selectVesselAnalysisWapper.m_CalcificationMarkSection2D[i];
             });
